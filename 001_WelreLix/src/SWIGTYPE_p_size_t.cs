@@ -1,0 +1,30 @@
+namespace WelreLix
+{
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Wraps a native pointer without owning it; a null wrapper passes as a zero handle through
+/// getCPtr.
+/// </summary>
+public class SWIGTYPE_p_size_t
+{
+	private HandleRef swigCPtr;
+
+	internal SWIGTYPE_p_size_t(IntPtr cPtr, bool futureUse)
+	{
+		swigCPtr = new HandleRef(this, cPtr);
+	}
+
+	protected SWIGTYPE_p_size_t()
+	{
+		swigCPtr = new HandleRef(null, IntPtr.Zero);
+	}
+
+	internal static HandleRef getCPtr(SWIGTYPE_p_size_t obj)
+	{
+		return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+	}
+}
+}

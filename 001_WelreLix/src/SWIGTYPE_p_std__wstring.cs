@@ -1,0 +1,30 @@
+namespace WelreLix
+{
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Non-owning native pointer wrapper; HandleRef pins this object's lifetime during each native
+/// call.
+/// </summary>
+public class SWIGTYPE_p_std__wstring
+{
+	private HandleRef swigCPtr;
+
+	internal SWIGTYPE_p_std__wstring(IntPtr cPtr, bool futureUse)
+	{
+		swigCPtr = new HandleRef(this, cPtr);
+	}
+
+	protected SWIGTYPE_p_std__wstring()
+	{
+		swigCPtr = new HandleRef(null, IntPtr.Zero);
+	}
+
+	internal static HandleRef getCPtr(SWIGTYPE_p_std__wstring obj)
+	{
+		return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+	}
+}
+}

@@ -1,0 +1,30 @@
+namespace WelreLix
+{
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque native pointer holder; the futureUse flag is ignored, and a null wrapper passes as a zero
+/// handle.
+/// </summary>
+public class SWIGTYPE_p_unsigned_short
+{
+	private HandleRef swigCPtr;
+
+	internal SWIGTYPE_p_unsigned_short(IntPtr cPtr, bool futureUse)
+	{
+		swigCPtr = new HandleRef(this, cPtr);
+	}
+
+	protected SWIGTYPE_p_unsigned_short()
+	{
+		swigCPtr = new HandleRef(null, IntPtr.Zero);
+	}
+
+	internal static HandleRef getCPtr(SWIGTYPE_p_unsigned_short obj)
+	{
+		return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+	}
+}
+}

@@ -1,0 +1,30 @@
+namespace WelreLix
+{
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Untyped native pointer wrapper with no Dispose; native code stays responsible for releasing what
+/// it points to.
+/// </summary>
+public class SWIGTYPE_p_void
+{
+	private HandleRef swigCPtr;
+
+	internal SWIGTYPE_p_void(IntPtr cPtr, bool futureUse)
+	{
+		swigCPtr = new HandleRef(this, cPtr);
+	}
+
+	protected SWIGTYPE_p_void()
+	{
+		swigCPtr = new HandleRef(null, IntPtr.Zero);
+	}
+
+	internal static HandleRef getCPtr(SWIGTYPE_p_void obj)
+	{
+		return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+	}
+}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class TestCompression : MonoBehaviour
+{
+	void Start()
+	{
+	}
+
+    void Update()
+    {
+        
+    }
+}
