@@ -1,0 +1,6 @@
+public enum ExportDataInterface
+{
+    None,
+    Usb,
+    Bluetooth,
+}
