@@ -88,10 +88,10 @@ public class WindowsXsDotManager : BaseSensorManager
         }
         // Exports are stopped while the USB devices are still connected. StopExportRecordData
         // needs connectedUsbSensors to map the address to a port. For USB these keys are port
-        // names, so the address lookup inside it matches only when a port name equals an address.
+        // names, so each device's address is taken from connectedUsbSensors.
         foreach (KeyValuePair<string, XsDotUsbDevice> device in connectedXsDotUsbDevices)
         {
-            StopExportRecordData(device.Key);
+            StopExportRecordData(connectedUsbSensors[device.Key].Address);
         }
         DisconnectUsbSensors();
         DisconnectSensors();
@@ -478,7 +478,7 @@ public class WindowsXsDotManager : BaseSensorManager
     {
         foreach (KeyValuePair<string, XsDotUsbDevice> connectedUsbDevice in (connectedXsDotUsbDevices).ToList())
         {
-            DisconnectUsbSensor(connectedUsbDevice.Key);
+            DisconnectUsbSensor(connectedUsbSensors[connectedUsbDevice.Key].Address);
         }
     }
 
