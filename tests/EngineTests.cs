@@ -58,12 +58,11 @@ public class EngineTests
     [Fact]
     public void SingletonIsKeptAcrossASceneLoad()
     {
-        ProbeSingleton first = ProbeSingleton.Instance;
+        InertialSensorManager first = InertialSensorManager.Instance;
         var sceneObject = new GameObject("scene object");
         SceneManager.LoadScene(2);
         Assert.True(sceneObject == null);
-        Assert.Same(first, ProbeSingleton.Instance);
-        Assert.NotNull(GameObject.Find("(singleton) ProbeSingleton"));
+        Assert.Same(first, InertialSensorManager.Instance);
+        Assert.NotNull(GameObject.Find("(singleton) InertialSensorManager"));
     }
 }
-public class ProbeSingleton : SingletonWithMono<ProbeSingleton> { }

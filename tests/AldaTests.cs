@@ -1,0 +1,174 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using ZALDATO.Bike;
+
+/// <summary>
+/// ZALDATO.Bike on the ALDA stand-in (stubs/alda), run as a child process. The test run's LD_PRELOAD (pty
+/// shim) and MONO_REGISTRY_PATH come from stubs/alda/bin/alda.runsettings. They share SERIALCOMM with any
+/// other test that starts the stand-in, so they rely on the run's tests going one at a time.
+/// </summary>
+public class AldaTests
+{
+    const string SerialComm = @"HARDWARE\DEVICEMAP\SERIALCOMM";
+    static readonly double[] FullScales = { 2, 2, 2, 2000, 2000, 2000, 180, 180, 180 };
+    static readonly double[][] Samples =
+    {
+        new double[] { 0.02, -0.05, 0.98, 12.5, -3, 1.5, 2, -15, 30 },
+        new double[] { -0.5, 0.25, 1.5, -300, 40, -7.5, -120, 45, -170 }
+    };
+
+    /// <summary>
+    /// Starts the stand-in with one CSV of Samples per sensor and adds the sensors' tty paths to ttys.
+    /// </summary>
+    static Process StartStandIn(int sensors, List<string> ttys)
+    {
+        string csv = Path.GetTempFileName();
+        File.WriteAllLines(csv, Samples.Select(s => string.Join(",", s.Select(v => v.ToString(CultureInfo.InvariantCulture)))));
+        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AldaStandIn.exe");
+        var info = new ProcessStartInfo("mono", exe + string.Concat(Enumerable.Repeat(" " + csv, sensors)))
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        };
+        Process standIn = Process.Start(info);
+        for (int i = 0; i < sensors; i++)
+        {
+            ttys.Add(ReadLine(standIn).Split(' ')[1]);
+        }
+        File.Delete(csv);
+        return standIn;
+    }
+
+    static string ReadLine(Process standIn)
+    {
+        var line = standIn.StandardOutput.ReadLineAsync();
+        Assert.True(line.Wait(5000), "the stand-in said nothing");
+        return line.Result;
+    }
+
+    static void Stop(Process standIn)
+    {
+        Process.Start("kill", "-TERM " + standIn.Id).WaitForExit();
+        Assert.True(standIn.WaitForExit(5000));
+    }
+
+    [Fact]
+    public void DongleFinderListsRegisteredPorts()
+    {
+        // Windows always has DEVICEMAP; without it GetCP210xComPortList throws.
+        Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP").Close();
+        Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
+        Assert.Empty(GearDongleFinder.ListCP210xComPortName);
+        Assert.Equal("", GearDongleFinder.PortName);
+        Assert.Equal("", GearDongleFinder.BtComPortName);
+
+        var ttys = new List<string>();
+        Process standIn = StartStandIn(2, ttys);
+        try
+        {
+            // Mono keeps a key as this process first reads it, so it is read only now.
+            Registry.LocalMachine.OpenSubKey(SerialComm, true).SetValue(@"\Device\BthModem0", "/dev/rfcomm0");
+            List<string> ports = GearDongleFinder.ListCP210xComPortName;
+            Assert.Equal(ttys.OrderBy(t => t), ports.OrderBy(t => t));
+            Assert.Equal(ports, GearDongleFinder.ListPortName);
+            Assert.Equal(ports[0], GearDongleFinder.CP210xComPortName);
+            Assert.Equal(ports[0], GearDongleFinder.PortName);
+            Assert.Equal("/dev/rfcomm0", GearDongleFinder.BtComPortName);
+        }
+        finally
+        {
+            Stop(standIn);
+            Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
+        }
+    }
+
+    [Fact]
+    public void SensorStreamsSamplesBetweenStartAndStop()
+    {
+        var ttys = new List<string>();
+        Process standIn = StartStandIn(1, ttys);
+        var sensor = new InertialSensor(ttys[0]);
+        var updates = new BlockingCollection<double[]>();
+        sensor.OnUpdate += (s, e) => updates.Add(new[] { e.a.Ax, e.a.Ay, e.a.Az, e.w.Wx, e.w.Wy, e.w.Wz, e.r.Roll, e.r.Pitch, e.r.Yaw });
+        try
+        {
+            sensor.Open();
+            Assert.Equal(ttys[0] + " start", ReadLine(standIn));
+            var seen = new HashSet<int>();
+            while (seen.Count < Samples.Length)
+            {
+                Assert.True(updates.TryTake(out double[] v, 2000), "no update");
+                int k = Array.FindIndex(Samples, s => s.Select((x, i) => Math.Abs(x - v[i]) <= FullScales[i] / 32767).All(ok => ok));
+                Assert.True(k >= 0, "not a sample: " + string.Join(",", v));
+                seen.Add(k);
+            }
+
+            sensor.Close();
+            Assert.Equal(ttys[0] + " stop", ReadLine(standIn));
+            for (int i = 0; i < 50 && sensor.serialPort.IsOpen; i++)
+            {
+                Thread.Sleep(100);
+            }
+            bool closed = false;
+            sensor.OnClosed += (s, e) => closed = e.IsClosed;
+            sensor.Close();
+            Assert.True(closed);
+        }
+        finally
+        {
+            Stop(standIn);
+        }
+    }
+
+    /// <summary>
+    /// 512-byte chunks as ReliableSerialPort hands them on: the parts from the start, zeros after.
+    /// </summary>
+    static byte[] Chunk(params byte[][] parts)
+    {
+        return parts.SelectMany(p => p).Concat(new byte[512]).Take(512).ToArray();
+    }
+
+    [Fact]
+    public void ParserSkipsBadBytesAndKeepsLaterFrames()
+    {
+        var sensor = new InertialSensor("unopened");
+        var yaws = new List<double>();
+        sensor.OnUpdate += (s, e) => yaws.Add(Math.Round(e.r.Yaw, 2));
+        byte[] first = AldaStandIn.Sensor.Frame(Samples[0]);
+        byte[] second = AldaStandIn.Sensor.Frame(Samples[1]);
+        byte[] badSum = (byte[])first.Clone();
+        badSum[badSum.Length - 1]++;
+
+        byte[] chunk = Chunk(new byte[] { 0x01, 0xAD, 0x07 }, badSum, AldaStandIn.Sensor.Frame(new short[9]), first);
+        // A frame split over two chunks is lost, and so is one cut short inside a chunk.
+        Array.Copy(second, 0, chunk, 500, 12);
+        sensor.serialPort.OnDataReceived(chunk);
+        sensor.serialPort.OnDataReceived(Chunk(second.Skip(12).ToArray(), first.Take(10).ToArray(), second));
+
+        Assert.Equal(new[] { 30.0, -170.0 }, yaws);
+    }
+
+    [Fact]
+    public void InertialDataScalesRawsAndTakesOffsetsOnNextRaws()
+    {
+        short[] raws = { 16384, -32767, 8192 };
+        var a = new Accelerations(2) { RawsInShort = raws };
+        Assert.Equal(new[] { -8192 * 2.0 / 32767, 2, 16384 * 2.0 / 32767 }, new[] { a.Ax, a.Ay, a.Az });
+
+        a.OffsetsInShort = new short[] { 16384, 0, 8192 };
+        Assert.Equal(16384 * 2.0 / 32767, a.Az);
+        a.RawsInShort = raws;
+        Assert.Equal(new[] { 0.0, 2, 0 }, new[] { a.Ax, a.Ay, a.Az });
+
+        var r = new Rotations(180) { RawsInShort = new short[] { 32767, 32767, -32767 } };
+        Assert.Equal(new[] { 180.0, -180, 180 }, new[] { r.Roll, r.Pitch, r.Yaw });
+    }
+}
