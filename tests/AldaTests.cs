@@ -17,9 +17,9 @@ using ZALDATO.Bike;
 /// </summary>
 public class AldaTests
 {
-    const string SerialComm = @"HARDWARE\DEVICEMAP\SERIALCOMM";
-    static readonly double[] FullScales = { 2, 2, 2, 2000, 2000, 2000, 180, 180, 180 };
-    static readonly double[][] Samples =
+    internal const string SerialComm = @"HARDWARE\DEVICEMAP\SERIALCOMM";
+    internal static readonly double[] FullScales = { 2, 2, 2, 2000, 2000, 2000, 180, 180, 180 };
+    internal static readonly double[][] Samples =
     {
         new double[] { 0.02, -0.05, 0.98, 12.5, -3, 1.5, 2, -15, 30 },
         new double[] { -0.5, 0.25, 1.5, -300, 40, -7.5, -120, 45, -170 }
@@ -28,7 +28,7 @@ public class AldaTests
     /// <summary>
     /// Starts the stand-in with one CSV of Samples per sensor and adds the sensors' tty paths to ttys.
     /// </summary>
-    static Process StartStandIn(int sensors, List<string> ttys)
+    internal static Process StartStandIn(int sensors, List<string> ttys)
     {
         string csv = Path.GetTempFileName();
         File.WriteAllLines(csv, Samples.Select(s => string.Join(",", s.Select(v => v.ToString(CultureInfo.InvariantCulture)))));
@@ -47,14 +47,14 @@ public class AldaTests
         return standIn;
     }
 
-    static string ReadLine(Process standIn)
+    internal static string ReadLine(Process standIn)
     {
         var line = standIn.StandardOutput.ReadLineAsync();
         Assert.True(line.Wait(5000), "the stand-in said nothing");
         return line.Result;
     }
 
-    static void Stop(Process standIn)
+    internal static void Stop(Process standIn)
     {
         Process.Start("kill", "-TERM " + standIn.Id).WaitForExit();
         Assert.True(standIn.WaitForExit(5000));
