@@ -28,7 +28,8 @@ namespace UnityEngine
         public static bool IsQuitting { get; private set; }
 
         /// <summary>
-        /// Every live object, with the components of each, active ones only unless asked.
+        /// Every live object, with the components of each (disabled ones too, as in Unity), active
+        /// objects only unless asked.
         /// </summary>
         internal static IEnumerable<Object> Objects(bool includeInactive)
         {
@@ -41,7 +42,7 @@ namespace UnityEngine
                 yield return go;
                 foreach (Component c in go.components.ToList())
                 {
-                    if (!c.destroyed && (includeInactive || !(c is Behaviour b) || b.enabled))
+                    if (!c.destroyed)
                     {
                         yield return c;
                     }
@@ -271,7 +272,7 @@ namespace UnityEngine
 
         private static List<MonoBehaviour> Live()
         {
-            return Objects(false).OfType<MonoBehaviour>().Where(b => b.awoken).ToList();
+            return Objects(false).OfType<MonoBehaviour>().Where(b => b.awoken && b.enabled).ToList();
         }
 
         private static void Resume(Routine r, bool endOfFrame)
