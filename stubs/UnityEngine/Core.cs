@@ -172,6 +172,55 @@ namespace UnityEngine
         }
     }
 
+    public struct Vector2
+    {
+        public float x;
+        public float y;
+
+        public Vector2(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public static Vector2 operator -(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x - b.x, a.y - b.y);
+        }
+
+        public override string ToString()
+        {
+            return $"({x:F2}, {y:F2})";
+        }
+    }
+
+    public struct Color
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a = 1f)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public override string ToString()
+        {
+            return $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
+        }
+    }
+
+    public struct Rect
+    {
+        public float width;
+        public float height;
+    }
+
     /// <summary>
     /// Only kept as the Euler angles it was made from: nothing here renders a rotation.
     /// </summary>

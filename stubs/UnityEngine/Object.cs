@@ -326,6 +326,12 @@ namespace UnityEngine
             return gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
+        /// <summary>
+        /// What the host's "show" command prints for this component (its text, value or state);
+        /// null when it has nothing to show.
+        /// </summary>
+        internal virtual string Shown => null;
+
         internal Component Clone()
         {
             return (Component)MemberwiseClone();
@@ -392,6 +398,9 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
+        public Vector2 anchoredPosition { get; set; }
+
+        public Rect rect { get; set; }
     }
 
     public class Behaviour : Component
