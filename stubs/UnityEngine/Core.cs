@@ -114,6 +114,81 @@ namespace UnityEngine
         }
     }
 
+    public class TextAsset : Object
+    {
+        public string text { get; internal set; }
+    }
+
+    /// <summary>
+    /// Reads the files shipped beside the program under Resources/ (a text asset is PATH.txt);
+    /// art and fonts are blank placeholders.
+    /// </summary>
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object
+        {
+            if (typeof(T) == typeof(TextAsset))
+            {
+                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", path + ".txt");
+                return File.Exists(file) ? new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) } as T : null;
+            }
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = Path.GetFileName(path);
+            return asset;
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return Player.Objects(true).OfType<T>().ToArray();
+        }
+    }
+
+    public enum KeyCode
+    {
+        Return = 13,
+        KeypadEnter = 271,
+    }
+
+    /// <summary>
+    /// Keys pressed through the host are down during the next frame only.
+    /// </summary>
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return down.Contains(key);
+        }
+
+        public static void Press(KeyCode key)
+        {
+            pressed.Add(key);
+        }
+
+        internal static void NextFrame()
+        {
+            down.Clear();
+            down.UnionWith(pressed);
+            pressed.Clear();
+        }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
+    public static class Screen
+    {
+        public static int sleepTimeout { get; set; }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+        }
+    }
+
     public class YieldInstruction
     {
         internal virtual bool Waiting => false;

@@ -112,11 +112,23 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in Fields(owner.GetType()))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(owner) != null)
+                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
                 {
                     continue;
                 }
                 Type type = f.FieldType;
+                if (f.GetValue(owner) is Array array)
+                {
+                    for (int i = 0; i < array.Length; i++)
+                    {
+                        array.SetValue(array.GetValue(i) ?? Placeholder(owner, f.Name + "[" + i + "]", type.GetElementType()), i);
+                    }
+                    continue;
+                }
+                if (f.GetValue(owner) != null)
+                {
+                    continue;
+                }
                 object value = null;
                 if (type == typeof(string))
                 {
@@ -130,17 +142,30 @@ namespace UnityEngine
                 {
                     value = Activator.CreateInstance(type);
                 }
-                else if (type == typeof(GameObject) || IsEngineComponent(type))
+                else
                 {
-                    var go = new GameObject(f.Name);
-                    go.transform.SetParent(owner.transform);
-                    value = type == typeof(GameObject) ? go : (object)go.AddComponent(type);
+                    value = Placeholder(owner, f.Name, type);
                 }
                 if (value != null)
                 {
                     f.SetValue(owner, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// A blank object of the type (a GameObject, or one carrying the engine component), a child of
+        /// the owner's object; null for other types.
+        /// </summary>
+        public static object Placeholder(Component owner, string name, Type type)
+        {
+            if (type != typeof(GameObject) && !IsEngineComponent(type) && type != typeof(RectTransform) && type != typeof(Transform))
+            {
+                return null;
+            }
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            return type == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(type) ? go.transform : (object)go.AddComponent(type);
         }
 
         public static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -169,6 +194,7 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(context);
             context.mainThread = Thread.CurrentThread;
             context.RunPosted();
+            Input.NextFrame();
             List<MonoBehaviour> live = Live();
             foreach (MonoBehaviour b in live.Where(b => !b.started))
             {
