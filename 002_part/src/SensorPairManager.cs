@@ -186,7 +186,7 @@ public class SensorPairManager : MonoBehaviour, LanguageInterface
                 {
                     // Only MovellaDot sensors need a server authorization before connecting. Any
                     // Success value other than 1 counts as a refusal.
-                    MovellaAuthResponse response = await HttpTool.SensorAuthorize(sensorAddress);
+                    BaseStatusMessage response = await HttpTool.SensorAuthorize(sensorAddress);
                     if (response.Success != 1)
                     {
                         // The address is recorded so rows rebuilt later and language refreshes
@@ -285,7 +285,7 @@ public class SensorPairManager : MonoBehaviour, LanguageInterface
             {
                 if (SingletonWithMono<InertialSensorManager>.Instance.GetCurrentSensorType() == SensorType.MovellaDot)
                 {
-                    MovellaAuthResponse response = await HttpTool.SensorAuthorize(sensorAddress);
+                    BaseStatusMessage response = await HttpTool.SensorAuthorize(sensorAddress);
                     if (response.Success != 1)
                     {
                         SingletonWithMono<AppConfig>.Instance.UnauthorizedSensors.Add(sensorAddress);

@@ -1,0 +1,6 @@
+public enum SubjectStatus
+{
+    Idle,
+    Calibrating,
+    Measuring,
+}

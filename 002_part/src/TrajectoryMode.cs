@@ -1,0 +1,5 @@
+public enum TrajectoryMode
+{
+    Angle,
+    Position,
+}

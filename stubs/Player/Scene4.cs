@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public static partial class Scenes
+{
+    /// <summary>
+    /// Scene 4: the history and its trial results.
+    /// </summary>
+    private static void History()
+    {
+    }
+}
