@@ -94,8 +94,8 @@ namespace TMPro
             Transform list = transform.Find("Dropdown List");
             if (list != null)
             {
+                list.gameObject.SetActive(false);
                 Object.Destroy(list.gameObject);
-                list.name = "";
             }
         }
 
