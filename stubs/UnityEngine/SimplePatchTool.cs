@@ -385,12 +385,13 @@ namespace SimplePatchToolCore
     public static class PatchUtils
     {
         /// <summary>
-        /// The running program: the entry assembly, else the command line's first argument.
+        /// The running program (the entry assembly, else the command line's first argument) in the
+        /// folder it runs from.
         /// </summary>
         public static string GetCurrentExecutablePath()
         {
             string location = Assembly.GetEntryAssembly()?.Location;
-            return Path.GetFullPath(string.IsNullOrEmpty(location) ? Environment.GetCommandLineArgs()[0] : location);
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(string.IsNullOrEmpty(location) ? Environment.GetCommandLineArgs()[0] : location));
         }
 
         /// <summary>
