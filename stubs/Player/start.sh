@@ -3,7 +3,7 @@
 # (stubs/update-server, served on 127.0.0.1:8765); commands are read on standard input (README).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
-dotnet build BikeFitting.slnx -nologo -v q >&2
+build=$(dotnet build BikeFitting.slnx -nologo -v q 2>&1) || { echo "$build" >&2; exit 1; }
 python3 -m http.server 8765 --bind 127.0.0.1 --directory stubs/update-server >/dev/null 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null || true' EXIT
