@@ -37,15 +37,14 @@ namespace UnityEngine
             SceneManager.LoadScene(0);
             while (!Player.IsQuitting)
             {
-                if (commands.IsCompleted)
-                {
-                    Application.Quit();
-                    break;
-                }
-                Player.RunUntil(() => commands.Count > 0, Player.FrameSeconds);
-                if (commands.TryTake(out string command))
+                Player.Step();
+                if (commands.TryTake(out string command, (int)(Player.FrameSeconds * 1000)))
                 {
                     Execute(command);
+                }
+                else if (commands.IsCompleted)
+                {
+                    Application.Quit();
                 }
             }
         }
