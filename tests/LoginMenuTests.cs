@@ -88,7 +88,7 @@ public class LoginMenuTests
         Assert.Null(host.Show("Menu/settingPage_GO/title_Text"));
         host.Do("click Menu/showSettingPage_Btn");
         Assert.Equal("SETTINGS", host.Show("Menu/settingPage_GO/title_Text"));
-        Assert.Equal("English", host.Show("Menu/settingPage_GO/subtitlesLanguage_DD"));
+        Assert.Equal("English", host.Show("Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD"));
     }
 
     [Fact]
@@ -139,21 +139,21 @@ public class LoginMenuTests
         using (var host = new Host(1))
         {
             prefs = host.PrefsFile;
-            host.Do("scene 2", "click Menu/showSettingPage_Btn", "select Menu/settingPage_GO/subtitlesLanguage_DD 2");
+            host.Do("scene 2", "click Menu/showSettingPage_Btn", "select Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD 2");
             Assert.Equal(2, PlayerPrefs.GetInt("SubtitleLanguage"));
             Assert.Equal("測定", host.Show("Menu/measurementBtn_GO"));
             Assert.Equal("設定", host.Show("Menu/settingPage_GO/title_Text"));
-            host.Do("select Menu/settingPage_GO/subtitlesLanguage_DD 0");
+            host.Do("select Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD 0");
             Assert.Equal("量測", host.Show("Menu/measurementBtn_GO"));
-            Assert.Equal("語言", host.Show("Menu/settingPage_GO/languageTitle_Text"));
-            host.Do("select Menu/settingPage_GO/subtitlesLanguage_DD 2");
+            Assert.Equal("語言", host.Show("Menu/settingPage_GO/settingPanels_GO[0]/languageTitle_Text"));
+            host.Do("select Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD 2");
         }
         using (var host = new Host(1, prefs))
         {
             Assert.Equal("ログイン", host.Show("Login/loginBtn_GO"));
             host.Do("scene 2", "click Menu/showSettingPage_Btn");
             Assert.Equal("履歴", host.Show("Menu/historyBtn_GO"));
-            Assert.Equal("日本語", host.Show("Menu/settingPage_GO/subtitlesLanguage_DD"));
+            Assert.Equal("日本語", host.Show("Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD"));
         }
     }
 
