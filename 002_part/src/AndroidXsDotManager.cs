@@ -24,7 +24,7 @@ public class AndroidXsDotManager : BaseSensorManager
     private readonly static ushort OUTPUTRATE_REALTIME = (ushort)60;
     private readonly static ushort OUTPUTRATE_RECORDING = (ushort)120;
     private readonly static AndroidXsPayloadMode XSPAYLOADMODE = AndroidXsPayloadMode.CustomMode5;
-    private readonly static FilterProfileMode FILTERPROFILE = FilterProfileMode.General;
+    private readonly static XsUtility.FilterProfile FILTERPROFILE = XsUtility.FilterProfile.General;
 
     private XSensAndroidCallback xSensCB;
     private OTAAndroidCallback xSensOTACB;
@@ -36,15 +36,7 @@ public class AndroidXsDotManager : BaseSensorManager
 
     public AndroidXsDotManager() : base()
     {
-        sensorFeature = new InertialSensorFeature(
-            deviceInfo: true,
-            realTimeQuat: true,
-            realTimeAccelero: true,
-            realTimeGyro: true,
-            realTimeMag: true,
-            batteryLevel: true,
-            usbConnect: true,
-            blink: true);
+        sensorFeature = new InertialSensorFeature(true, true, true, true, true, true, true, true);
 
         // With SDK reconnection off, a sensor that drops is reported as disconnecting and is
         // removed in DotConnectionChanged rather than restored in the background.
@@ -457,10 +449,10 @@ public class AndroidXsDotManager : BaseSensorManager
     /// the flash info request fails. Otherwise the chain is flash info, then file info, then select
     /// and start export, which covers the newest recording only.
     /// </summary>
-    public override async Task<bool> StartExportRecordData(string address, InertialSensor.ExportDataInterface exportDataInterface)
+    public override async Task<bool> StartExportRecordData(string address, ExportDataInterface exportDataInterface)
     {
         TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-        if(exportDataInterface == InertialSensor.ExportDataInterface.None)
+        if(exportDataInterface == ExportDataInterface.None)
         {
             return false;
         }

@@ -76,6 +76,10 @@ public class InertialSensorManager : SingletonWithMono<InertialSensorManager>
         {
             sensorManagers[(int)currentSensorType] = new ALDAManager();
         }
+        else if (currentSensorType == SensorType.MovellaDot && Application.platform == RuntimePlatform.Android)
+        {
+            sensorManagers[(int)currentSensorType] = new AndroidXsDotManager();
+        }
         else if (currentSensorType == SensorType.MovellaDot)
         {
             sensorManagers[(int)currentSensorType] = new WindowsXsDotManager();

@@ -4,6 +4,10 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
+using CONNECT_TYPE = XSenseDotSdk.CONNECT_TYPE;
+using BATTERY_STATUS = XSenseDotSdk.BATTERY_STATUS;
+using RECORDING_STATUS = XSenseDotSdk.RECORDING_STATUS;
+using RECORDING_ID = XSenseDotSdk.RECORDING_ID;
 
 /// <summary>
 /// Routes sensor SDK callbacks to one UI panel per scanned sensor. Each sensor is keyed by its

@@ -47,6 +47,11 @@ namespace UnityEngine
 
         public static string dataPath => Environment.CurrentDirectory;
 
+        /// <summary>
+        /// The UNITY_PLATFORM setting (environment): Android, else (unset) the PC player.
+        /// </summary>
+        public static RuntimePlatform platform => Environment.GetEnvironmentVariable("UNITY_PLATFORM") == "Android" ? RuntimePlatform.Android : RuntimePlatform.WindowsPlayer;
+
         public static void Quit()
         {
             Player.Quit();
@@ -56,6 +61,12 @@ namespace UnityEngine
         {
             Console.WriteLine("OpenURL " + url);
         }
+    }
+
+    public enum RuntimePlatform
+    {
+        WindowsPlayer,
+        Android,
     }
 
     /// <summary>

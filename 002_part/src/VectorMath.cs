@@ -1,0 +1,4 @@
+// AndroidXsDotManager imports this namespace but uses nothing from it.
+namespace VectorMath
+{
+}
