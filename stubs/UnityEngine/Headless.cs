@@ -1,6 +1,6 @@
 // Stand-in for the player's screen and input: the host's commands, read one a line on standard
-// input and carried out between frames (see README: click, type, toggle, select, drag, key, show,
-// wait, scene, quit). PATH is an object's path from its scene root, e.g. "Login/loginBtn_GO".
+// input and carried out between frames (see README: click, type, toggle, select, drag, legend, key,
+// show, wait, scene, quit). PATH is an object's path from its scene root, e.g. "Login/loginBtn_GO".
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -85,6 +85,9 @@ namespace UnityEngine
                         break;
                     case "drag":
                         Drag(Find(arg), Find(rest));
+                        break;
+                    case "legend":
+                        Find(arg).GetComponent<XCharts.Runtime.BaseChart>().ClickLegend(int.Parse(rest));
                         break;
                     case "key":
                         Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
@@ -173,7 +176,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Pointer down on the object, a drag to the target's position, then up there.
+        /// Pointer down on the object, a drag to the target's position, then up there. A scroll
+        /// view (an object with a Viewport) moves its content by the drag's offset before the drag
+        /// handlers run and puts it back after the end-drag ones, as Unity's scroll rect moves it
+        /// while dragged and springs it back once released.
         /// </summary>
         private static void Drag(GameObject go, GameObject target)
         {
@@ -188,6 +194,16 @@ namespace UnityEngine
                 h.OnPointerDown(start);
             }
             Player.Step();
+            Transform viewport = go.transform.Find("Viewport");
+            var content = viewport != null && viewport.childCount > 0 ? viewport.GetChild(0) as RectTransform : null;
+            Vector3 rest = content != null ? content.localPosition : default;
+            Vector2 anchored = content != null ? content.anchoredPosition : default;
+            Vector2 offset = end.position - start.position;
+            if (content != null)
+            {
+                content.localPosition = new Vector3(rest.x + offset.x, rest.y + offset.y, rest.z);
+                content.anchoredPosition = new Vector2(anchored.x + offset.x, anchored.y + offset.y);
+            }
             foreach (IDragHandler h in go.components.OfType<IDragHandler>().ToList())
             {
                 h.OnDrag(end);
@@ -200,6 +216,11 @@ namespace UnityEngine
             foreach (IEndDragHandler h in go.components.OfType<IEndDragHandler>().ToList())
             {
                 h.OnEndDrag(end);
+            }
+            if (content != null)
+            {
+                content.localPosition = rest;
+                content.anchoredPosition = anchored;
             }
         }
     }
