@@ -332,9 +332,29 @@ namespace UnityEngine
         /// </summary>
         internal virtual string Shown => null;
 
+        /// <summary>
+        /// A copy for Instantiate: an engine component's events start without the listeners added
+        /// at run time, and its lists are its own, as in Unity.
+        /// </summary>
         internal Component Clone()
         {
-            return (Component)MemberwiseClone();
+            var copy = (Component)MemberwiseClone();
+            if (GetType().Assembly == typeof(Component).Assembly)
+            {
+                foreach (FieldInfo f in Player.Fields(GetType()))
+                {
+                    object value = f.GetValue(this);
+                    if (value is Events.UnityEventBase)
+                    {
+                        f.SetValue(copy, Activator.CreateInstance(value.GetType()));
+                    }
+                    else if (value is IList && !(value is Array))
+                    {
+                        f.SetValue(copy, Activator.CreateInstance(value.GetType(), value));
+                    }
+                }
+            }
+            return copy;
         }
     }
 
