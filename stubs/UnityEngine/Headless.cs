@@ -81,6 +81,8 @@ namespace UnityEngine
                             dropdown.Show();
                             Player.Step();
                             dropdown.Pick(int.Parse(rest));
+                            // The closing list goes at the frame's end, before the next command.
+                            Player.Step();
                         }
                         break;
                     case "drag":

@@ -374,20 +374,21 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A child by name or by path ("Row/Name"), inactive ones included; null when absent.
+        /// A child by name or by path ("Row/Name"), inactive ones included; null when absent. A
+        /// name may hold '/' (rows named after an ALDA stand-in's tty, "/dev/pts/3"): where Unity
+        /// would only split the path, a child whose whole name matches is found too.
         /// </summary>
         public Transform Find(string path)
         {
-            Transform t = this;
-            foreach (string part in path.Split('/'))
+            foreach (Transform c in children.Where(c => !c.destroyed))
             {
-                t = t.children.FirstOrDefault(c => c.name == part && !c.destroyed);
-                if (t == null)
+                Transform found = c.name == path ? c : path.StartsWith(c.name + "/") ? c.Find(path.Substring(c.name.Length + 1)) : null;
+                if (found != null)
                 {
-                    return null;
+                    return found;
                 }
             }
-            return t;
+            return null;
         }
 
         public IEnumerator GetEnumerator()

@@ -94,7 +94,7 @@ namespace TMPro
             Transform list = transform.Find("Dropdown List");
             if (list != null)
             {
-                list.gameObject.SetActive(false);
+                // Gone at the frame's end, as Unity's list stays up while it fades out.
                 Object.Destroy(list.gameObject);
             }
         }
