@@ -56,6 +56,7 @@ namespace UnityEngine
             string rest = parts.Length > 2 ? parts[2] : "";
             try
             {
+                Player.StartNew();
                 switch (parts[0])
                 {
                     case "":

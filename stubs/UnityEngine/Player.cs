@@ -195,12 +195,7 @@ namespace UnityEngine
             context.mainThread = Thread.CurrentThread;
             context.RunPosted();
             Input.NextFrame();
-            List<MonoBehaviour> live = Live();
-            foreach (MonoBehaviour b in live.Where(b => !b.started))
-            {
-                b.started = true;
-                Send(b, "Start");
-            }
+            StartNew();
             double now = clock.Elapsed.TotalSeconds;
             if (fixedTime == 0 || now - fixedTime > 1)
             {
@@ -226,6 +221,19 @@ namespace UnityEngine
                 Resume(r, true);
             }
             DestroyPending();
+        }
+
+        /// <summary>
+        /// Start for every live script that has not had it yet; before a frame's updates, and before
+        /// the input that the host hands in between frames, as Unity's input comes after Start.
+        /// </summary>
+        internal static void StartNew()
+        {
+            foreach (MonoBehaviour b in Live().Where(b => !b.started))
+            {
+                b.started = true;
+                Send(b, "Start");
+            }
         }
 
         /// <summary>
