@@ -13,10 +13,12 @@ public sealed class Host : IDisposable
     private readonly TextWriter stdout = Console.Out;
     private readonly TextWriter stderr = Console.Error;
     private readonly StringWriter log = new StringWriter();
+    private readonly bool ownPrefs;
 
     public Host(int scene, string prefsFile = null)
     {
         Player.Reset();
+        ownPrefs = prefsFile == null;
         PrefsFile = prefsFile ?? Path.GetTempFileName();
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", PrefsFile);
         PlayerPrefs.Reload();
@@ -64,5 +66,9 @@ public sealed class Host : IDisposable
         Console.SetError(stderr);
         Player.Reset();
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", null);
+        if (ownPrefs)
+        {
+            File.Delete(PrefsFile);
+        }
     }
 }

@@ -135,10 +135,9 @@ public class LoginMenuTests
     [Fact]
     public void LanguageChoiceChangesEveryOpenScreenAndIsKeptAfterARestart()
     {
-        string prefs;
-        using (var host = new Host(1))
+        string prefs = Path.GetTempFileName();
+        using (var host = new Host(1, prefs))
         {
-            prefs = host.PrefsFile;
             host.Do("scene 2", "click Menu/showSettingPage_Btn", "select Menu/settingPage_GO/settingPanels_GO[0]/subtitlesLanguage_DD 2");
             Assert.Equal(2, PlayerPrefs.GetInt("SubtitleLanguage"));
             Assert.Equal("測定", host.Show("Menu/measurementBtn_GO"));
