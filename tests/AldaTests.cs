@@ -54,6 +54,24 @@ public class AldaTests
         return line.Result;
     }
 
+    /// <summary>
+    /// Stops the stand-in once each of ports has sent "stop" (a port closes right after it; killed
+    /// sooner, the stand-in leaves it reading errors).
+    /// </summary>
+    internal static void StopAfterClosing(Process standIn, int ports)
+    {
+        for (int stops = 0; stops < ports;)
+        {
+            var line = standIn.StandardOutput.ReadLineAsync();
+            if (!line.Wait(5000) || line.Result == null)
+            {
+                break;
+            }
+            stops += line.Result.EndsWith(" stop") ? 1 : 0;
+        }
+        Stop(standIn);
+    }
+
     internal static void Stop(Process standIn)
     {
         Process.Start("kill", "-TERM " + standIn.Id).WaitForExit();

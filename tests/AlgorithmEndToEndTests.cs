@@ -103,18 +103,7 @@ public class AlgorithmEndToEndTests
         finally
         {
             sensors.DisconnectSensors();
-            // A port closes right after it sends "stop"; killed sooner, the stand-in leaves it reading errors.
-            for (int stops = 0; stops < csvs.Length;)
-            {
-                var line = standIn.StandardOutput.ReadLineAsync();
-                if (!line.Wait(5000) || line.Result == null)
-                {
-                    break;
-                }
-                stops += line.Result.EndsWith(" stop") ? 1 : 0;
-            }
-            Process.Start("kill", "-TERM " + standIn.Id).WaitForExit();
-            standIn.WaitForExit(5000);
+            AldaTests.StopAfterClosing(standIn, csvs.Length);
             Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
             Array.ForEach(csvs, File.Delete);
             Player.Reset();

@@ -144,17 +144,7 @@ public class DashboardTests
         finally
         {
             sensors.DisconnectSensors();
-            for (int stops = 0; stops < csvs.Length;)
-            {
-                var line = standIn.StandardOutput.ReadLineAsync();
-                if (!line.Wait(5000) || line.Result == null)
-                {
-                    break;
-                }
-                stops += line.Result.EndsWith(" stop") ? 1 : 0;
-            }
-            Process.Start("kill", "-TERM " + standIn.Id).WaitForExit();
-            standIn.WaitForExit(5000);
+            AldaTests.StopAfterClosing(standIn, csvs.Length);
             Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
             Array.ForEach(csvs, File.Delete);
         }

@@ -81,21 +81,11 @@ public class MeasurementTests
 
     static void StopAlda(Process alda, int connected)
     {
-        // A port closes right after it sends "stop"; killed sooner, the stand-in reads errors.
         InertialSensorManager.Instance.StopScanSensor();
         InertialSensorManager.Instance.DisconnectSensors();
-        for (int stops = 0; stops < connected;)
-        {
-            var line = alda.StandardOutput.ReadLineAsync();
-            if (!line.Wait(5000) || line.Result == null)
-            {
-                break;
-            }
-            stops += line.Result.EndsWith(" stop") ? 1 : 0;
-        }
         // The scan's last pass.
         Thread.Sleep(1100);
-        AldaTests.Stop(alda);
+        AldaTests.StopAfterClosing(alda, connected);
         Registry.LocalMachine.DeleteSubKeyTree(AldaTests.SerialComm, false);
     }
 
