@@ -23,7 +23,7 @@ public class AlgorithmEndToEndTests
     /// A sensor's CSV: 5 s of still N-pose, then 15 s of pedalling at 80 rpm, each shank pitching
     /// 20 + 25 cos(crank) and every segment rolling 2 + 3 sin(crank) about its pose.
     /// </summary>
-    static string Csv(bool left, bool pelvis, double[] pose)
+    internal static string Csv(bool left, bool pelvis, double[] pose)
     {
         var lines = new List<string>();
         for (int i = 0; i < 2000; i++)
@@ -41,27 +41,36 @@ public class AlgorithmEndToEndTests
         return csv;
     }
 
+    /// <summary>
+    /// The stand-in streaming one CSV a sensor, connected as ALDA sensors; ttys in the CSVs' order.
+    /// </summary>
+    internal static Process ConnectStandIn(string[] csvs, out string[] ttys)
+    {
+        // Mono keeps a key as first read in a process, so it is emptied before the stand-in fills it.
+        Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP").Close();
+        Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
+        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AldaStandIn.exe");
+        Process standIn = Process.Start(new ProcessStartInfo("mono", exe + " " + string.Join(" ", csvs)) { UseShellExecute = false, RedirectStandardOutput = true });
+        InertialSensorManager.Instance.SetSensorType(SensorType.ALDA);
+        ttys = csvs.Select(c => standIn.StandardOutput.ReadLine().Split(' ')[1]).ToArray();
+        foreach (string tty in ttys)
+        {
+            var connect = InertialSensorManager.Instance.ConnectSensor(tty);
+            Assert.True(Player.RunUntil(() => connect.IsCompleted, 5) && connect.Result, "not connected: " + tty);
+        }
+        return standIn;
+    }
+
     [Fact]
     public void CalibrationThenPedallingThroughThreeStandInSensors()
     {
         Player.Reset();
-        // Mono keeps a key as first read in a process, so it is emptied before the stand-in fills it.
-        Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP").Close();
-        Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
         // Right shank, left shank (its yaw from 179 to -179 wraps to 2), pelvis.
         string[] csvs = { Csv(false, false, new double[] { 3, -10, 40 }), Csv(true, false, new double[] { -2, 5, 179 }), Csv(false, true, new double[] { 1, 2, -90 }) };
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AldaStandIn.exe");
-        Process standIn = Process.Start(new ProcessStartInfo("mono", exe + " " + string.Join(" ", csvs)) { UseShellExecute = false, RedirectStandardOutput = true });
+        Process standIn = ConnectStandIn(csvs, out string[] ttys);
         InertialSensorManager sensors = InertialSensorManager.Instance;
-        sensors.SetSensorType(SensorType.ALDA);
         try
         {
-            string[] ttys = csvs.Select(c => standIn.StandardOutput.ReadLine().Split(' ')[1]).ToArray();
-            foreach (string tty in ttys)
-            {
-                var connect = sensors.ConnectSensor(tty);
-                Assert.True(Player.RunUntil(() => connect.IsCompleted, 5) && connect.Result, "not connected: " + tty);
-            }
 
             AlgorithmManager algorithms = AlgorithmManager.Instance;
             Assert.Null(algorithms.GetCurrentAlgorithm());

@@ -25,25 +25,6 @@ public class DashboardTests
     static readonly string[] Keys = { "RshankImuPos", "LshankImuPos", "PelvisImuPos" };
 
     /// <summary>
-    /// A sensor's CSV: 5 s still, then pedalling at 80 rpm, each shank pitching 20 + 25 cos(crank)
-    /// and every segment rolling 2 + 3 sin(crank); the pelvis turns 5 degrees.
-    /// </summary>
-    static string Csv(bool left, bool pelvis)
-    {
-        var lines = new List<string>();
-        for (int i = 0; i < 2000; i++)
-        {
-            double crank = (i - 500) * 0.8 * Math.PI / 30 + (left ? Math.PI : 0);
-            bool pedal = i >= 500;
-            double[] sample = { 0, 0, 1, 0, 0, 0, pedal ? 2 + 3 * Math.Sin(crank) : 0, pedal && !pelvis ? 20 + 25 * Math.Cos(crank) : 0, pedal && pelvis ? 5 : 0 };
-            lines.Add(string.Join(",", sample.Select(v => v.ToString("0.###", CultureInfo.InvariantCulture))));
-        }
-        string csv = Path.GetTempFileName();
-        File.WriteAllLines(csv, lines);
-        return csv;
-    }
-
-    /// <summary>
     /// The calibration's hand-over: the subject, its id and the cycling handler on these addresses;
     /// calibrated when asked. Then scene 3, as SingleSubjectManager loads it.
     /// </summary>
@@ -69,21 +50,12 @@ public class DashboardTests
     public void DashboardFollowsThreeStandInSensorsWhilePedalling()
     {
         using var host = new Host(2);
-        Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP").Close();
-        Registry.LocalMachine.DeleteSubKeyTree(SerialComm, false);
-        string[] csvs = { Csv(false, false), Csv(true, false), Csv(false, true) };
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AldaStandIn.exe");
-        Process standIn = Process.Start(new ProcessStartInfo("mono", exe + " " + string.Join(" ", csvs)) { UseShellExecute = false, RedirectStandardOutput = true });
+        // Still, then pedalling at 80 rpm; the pelvis turns 5 degrees.
+        string[] csvs = { AlgorithmEndToEndTests.Csv(false, false, new double[3]), AlgorithmEndToEndTests.Csv(true, false, new double[3]), AlgorithmEndToEndTests.Csv(false, true, new double[3]) };
+        Process standIn = AlgorithmEndToEndTests.ConnectStandIn(csvs, out string[] ttys);
         InertialSensorManager sensors = InertialSensorManager.Instance;
-        sensors.SetSensorType(SensorType.ALDA);
         try
         {
-            string[] ttys = csvs.Select(c => standIn.StandardOutput.ReadLine().Split(' ')[1]).ToArray();
-            foreach (string tty in ttys)
-            {
-                var connect = sensors.ConnectSensor(tty);
-                Assert.True(host.WaitFor(() => connect.IsCompleted, 5) && connect.Result);
-            }
             PlayerPrefs.SetInt("SubtitleLanguage", 1);
             LanguageManager.Instance.LoadLanguage();
             CyclingAlgorithmHandler handler = EnterDashboard(host, ttys, true);
