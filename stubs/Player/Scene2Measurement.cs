@@ -111,26 +111,4 @@ public static partial class Scenes
         Child(pair.blink_GO, "Header");
         Child(pair.blink_GO, "BlinkBtn");
     }
-
-    /// <summary>
-    /// An inactive holder of prefab rows: rows copied from them are active, and the prefabs' own
-    /// scripts never run.
-    /// </summary>
-    private static GameObject Prefabs(GameObject parent)
-    {
-        GameObject prefabs = Child(parent, "Prefabs");
-        prefabs.SetActive(false);
-        return prefabs;
-    }
-
-    /// <summary>
-    /// Moves objects (or components' objects) under parent, as the scene nests them.
-    /// </summary>
-    private static void Under(GameObject parent, params Object[] objects)
-    {
-        foreach (Object o in objects)
-        {
-            ((o as GameObject) ?? ((Component)o).gameObject).transform.SetParent(parent.transform);
-        }
-    }
 }

@@ -19,10 +19,7 @@ public static partial class Scenes
         Array(settings, "toggles", 3);
         Array(settings, "settingPanels_GO", 3);
         settings.toggles[0].SetIsOnWithoutNotify(true);
-        foreach (Component general in new Component[] { settings.generalTitle_Text, settings.languageTitle_Text, settings.subtitlesLanguage_DD, settings.subtitleLanguageHeader_Text })
-        {
-            general.transform.SetParent(settings.settingPanels_GO[0].transform);
-        }
+        Under(settings.settingPanels_GO[0], settings.generalTitle_Text, settings.languageTitle_Text, settings.subtitlesLanguage_DD, settings.subtitleLanguageHeader_Text);
         settings.subtitlesLanguage_DD.AddOptions(new List<string> { "繁體中文", "English", "日本語" });
         return menu;
     }

@@ -15,8 +15,7 @@ public static partial class Scenes
     {
         GameObject root = Root("History");
         HistoryManager history = root.AddComponent<HistoryManager>();
-        GameObject prefabs = Child(root, "Prefabs");
-        prefabs.SetActive(false);
+        GameObject prefabs = Prefabs(root);
         history.log_GO.SetActive(false);
         Child(history.log_GO, "LoadingProgressBar");
         SubjectLoginPanel(history.subjectLoginPanel_GO);
@@ -151,13 +150,6 @@ public static partial class Scenes
     /// </summary>
     private static void Inside(Component owner, GameObject parent, params string[] fields)
     {
-        foreach (string field in fields)
-        {
-            object value = Field(owner, field).GetValue(owner);
-            foreach (object o in value as System.Array ?? new[] { value })
-            {
-                ((o as GameObject)?.transform ?? ((Component)o).transform).SetParent(parent.transform);
-            }
-        }
+        Under(parent, fields.Select(field => Field(owner, field).GetValue(owner)).ToArray());
     }
 }
