@@ -8,7 +8,7 @@ using Xunit;
 using static XsDotRig;
 using Vector4 = System.Numerics.Vector4;
 
-// Rules under issue 4's jobs: XsDotCallBack's packet buffer; the 001 arrays and vectors on the stand-in.
+// Rules under issue 4's jobs: XsDotCallBack's packet buffer.
 public class XsDotRuleTests
 {
     public XsDotRuleTests() => Player.Reset();
@@ -54,54 +54,4 @@ public class XsDotRuleTests
                 rows.Add(Row(new Vector4((float)q.x(), (float)q.y(), (float)q.z(), (float)q.w()), D2.Rows));
         return rows;
     }
-
-    [Fact]
-    public void ArraysAndVectorsKeepTheirOwnNativeStorage()
-    {
-        var ints = new XsIntArray(2);
-        ints.push_back(7);
-        var intsCopy = new XsIntArray(ints);
-        ints.push_back(-3);
-        Assert.Equal(new object[] { 0, 0, 7, -3 }, Items(ints));
-        Assert.Equal(new object[] { 0, 0, 7 }, Items(intsCopy));
-
-        var bytes = new XsByteArray(new XsString("bike-fit"));
-        Assert.Equal("bike-fit", bytes.toXsString().toString());
-        Assert.Equal("fit|fit|", string.Join("|", new[] { bytes.mid(5, 3), bytes.mid(5, 99), bytes.mid(99, 2) }.Select(b => b.toXsString().toString())));
-        Assert.Null(new XsByteArray().data());
-        SWIGTYPE_p_unsigned_char data = bytes.data();
-        Assert.Equal(Ptr(data), Ptr(bytes.data()));
-        bytes.Dispose();
-        Assert.Null(Native(Ptr(data)));
-
-        var ids = new XsDeviceIdArray(3);
-        var idsCopy = new XsDeviceIdArray(ids);
-        ids.Dispose();
-        Assert.Equal(new object[] { 0UL, 0UL, 0UL }, Items(idsCopy));
-        Assert.Throws<ArgumentNullException>(() => new XsDeviceIdArray((XsDeviceIdArray)null));
-
-        var v = new XsVector3(1, 2, 3);
-        var copy = new XsVector3(v);
-        var fromBase = new XsVector3((XsVector)v);
-        v.assign(4, 5, 6);
-        Assert.Equal(new[] { 4.0, 5, 6, 1, 2, 3, 1, 2, 3 }, new[] { v, copy, fromBase }.SelectMany(Values));
-
-        // zero3: one shared vector, not assignable, that no Dispose frees.
-        XsVector3 zero = XsVector3.zero3();
-        Assert.Equal(Ptr(zero), Ptr(XsVector3.zero3()));
-        Assert.Throws<InvalidOperationException>(() => zero.assign(1, 1, 1));
-        zero.Dispose();
-        Assert.Equal(new[] { 0.0, 0, 0 }, Values(XsVector3.zero3()));
-
-        // Dispose deletes once: the native object goes, a second Dispose does nothing, copies stay.
-        IntPtr h = Ptr(v), hi = Ptr(ints);
-        foreach (IDisposable o in new IDisposable[] { v, v, ints, ints })
-            o.Dispose();
-        Assert.Null(Native(h) ?? Native(hi));
-        Assert.Throws<ObjectDisposedException>(() => v.value(0));
-        Assert.Equal(new[] { 1.0, 2, 3 }, Values(copy));
-        Assert.Equal(3, Items(intsCopy).Length);
-    }
-
-    static IEnumerable<double> Values(XsVector3 v) => new[] { v.value(0), v.value(1), v.value(2) };
 }

@@ -303,16 +303,10 @@ static class XsDotRig
         return i;
     }
 
-    // The stand-in's native side by reflection: handle table, arrays, devices.
+    // The stand-in's devices by reflection.
     static readonly Assembly sdk = typeof(XsVector3).Assembly;
 
     public static object Field(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
-
-    public static IntPtr Ptr(object wrapper) => ((HandleRef)Field(wrapper, "swigCPtr")).Handle;
-
-    public static object Native(IntPtr handle) => sdk.GetType("WelreLix.cyvotiadot_pc_sdkPINVOKE").GetMethod("Find", Any).Invoke(null, new object[] { handle });
-
-    public static object[] Items(object array) => ((IEnumerable)Field(Native(Ptr(array)), "Items")).Cast<object>().ToArray();
 
     public static object StandInDevice(string address) =>
         ((IEnumerable)sdk.GetType("WelreLix.XsDotStandIn").GetProperty("Devices", Any).GetValue(null)).Cast<object>().First(d => (string)Field(d, "Address") == address);

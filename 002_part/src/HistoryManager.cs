@@ -271,9 +271,9 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
                 return;
             }
 
-            // A folder chosen from the dialog goes through GetDownloadFilePath, which normalises
-            // the separator, so the added backslash only ends the folder.
-            string downloadPath = paths[0] + "\\";
+            // The platform's separator ends the chosen folder; GetDownloadFilePath keeps each file
+            // inside it.
+            string downloadPath = paths[0] + Path.DirectorySeparatorChar;
 
             // The button stays disabled until every file in the response has been handled, which
             // blocks a second download of the same session.
@@ -309,7 +309,7 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
                 return;
             }
 
-            string downloadPath = paths[0] + "\\";
+            string downloadPath = paths[0] + Path.DirectorySeparatorChar;
 
             downloadPdfBtn.interactable = false;
 
