@@ -89,7 +89,8 @@ public class LauncherTests : IDisposable
     [Fact]
     public void NewerVersionSelfPatchesAndRepairChecksAgain()
     {
-        Serve(NewerVersionFolder());
+        string folder = NewerVersionFolder();
+        Serve(folder);
         using (var host = new Host(0))
         {
             Assert.True(host.WaitFor(() => host.Log.Contains("A patch is available") && host.Show("Launcher/playOrUpdateBtn_GO") == null
@@ -104,6 +105,13 @@ public class LauncherTests : IDisposable
             host.Do("click Launcher/repair_Btn");
             Assert.Equal("(disabled)", host.Show("Launcher/playOrUpdateBtn_GO"));
             Assert.True(host.WaitFor(() => host.Show("Launcher/playOrUpdateBtn_GO") == null));
+
+            // A self patch that fails is not applied.
+            File.Delete(Path.Combine(folder, "BikeFitting", "Patch", "Files", "Player.exe"));
+            host.Do("click Launcher/playOrUpdateBtn_GO");
+            Assert.True(host.WaitFor(() => host.Log.Contains("Failed: ")));
+            host.Do("wait 0.2");
+            Assert.StartsWith("Failed: ", host.Show("Launcher/patcherLog_Text"));
         }
     }
 

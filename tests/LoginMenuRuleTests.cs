@@ -72,7 +72,7 @@ public class LoginMenuRuleTests
 
         try
         {
-            File.WriteAllText(english, "Login:Log in\r\nSensorSetupTip1Text:Strap it on\\nthen press Next\r\n");
+            File.WriteAllText(english, "Login:Log in\r\n\r\nSensorSetupTip1Text:Strap it on\\nthen press Next\r\n");
             PlayerPrefs.SetInt("SubtitleLanguage", 1);
             LanguageManager.Instance.LoadLanguage();
             Assert.Equal("LOG IN", host.Show("Login/loginBtn_GO"));

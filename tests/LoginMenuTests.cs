@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -31,10 +34,16 @@ public class LoginMenuTests
     public void RememberedUsernameAndPasswordFillIn()
     {
         string prefs = Path.GetTempFileName();
+        string kept = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes("s3cret"), null, DataProtectionScope.CurrentUser));
+        File.WriteAllLines(prefs, new[] { "Username alice", "Password " + kept });
+        using (var host = new Host(1, prefs))
+        {
+            Assert.Equal("[alice]", host.Show("Login/username_IF"));
+            Assert.Equal("[s3cret]", host.Show("Login/password_IF"));
+        }
         File.WriteAllLines(prefs, new[] { "Username alice", "Password s3cret" });
-        using var host = new Host(1, prefs);
-        Assert.Equal("[alice]", host.Show("Login/username_IF"));
-        Assert.Equal("[s3cret]", host.Show("Login/password_IF"));
+        using var plain = new Host(1, prefs);
+        Assert.Equal("[]", plain.Show("Login/password_IF"));
     }
 
     [Fact]

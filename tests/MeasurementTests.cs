@@ -194,6 +194,15 @@ public class MeasurementTests
     }
 
     [Fact]
+    public void SettingTheSameSensorTypeAgainKeepsTheNewAdapter()
+    {
+        using Host host = Menu(SensorType.ALDA);
+        InertialSensorManager.Instance.SetSensorType(SensorType.ALDA);
+        host.Do("wait 1");
+        Assert.Equal(0, InertialSensorManager.Instance.GetConnectedSensorCount());
+    }
+
+    [Fact]
     public void PairedSensorsCalibrateAndLoadScene3WithTheSubject()
     {
         var ttys = new List<string>();

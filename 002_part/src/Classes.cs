@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 
-/// <summary>
-/// Without [Serializable], fields of this event type do not show in the Inspector.
-/// </summary>
+[Serializable]
 public class HSVChangedEvent : UnityEvent<float, float, float> { }
 
 [Serializable]

@@ -102,19 +102,26 @@ public class InertialSensorManager : SingletonWithMono<InertialSensorManager>
         // Captured now because SetSensorType changes currentSensorType as soon as this method
         // returns.
         var lastSensorType = currentSensorType;
+        // The adapter itself is captured too: SetSensorType may store a new adapter of the same
+        // type in the slot before the worker runs. With none set there is nothing to close.
+        var lastSensorManager = sensorManagers[(int)lastSensorType];
+        if (lastSensorManager == null)
+        {
+            return;
+        }
         // Runs on a worker thread so a slow Close does not block the Unity main thread. The method
         // returns before the adapter is actually closed.
         ThreadPool.QueueUserWorkItem((callback) =>
         {
-            sensorManagers[(int)lastSensorType].OnRealtimeUpdate -= OnRealtimeUpdate;
-            sensorManagers[(int)lastSensorType].OnRecordUpdate -= OnRecordUpdate;
-            sensorManagers[(int)lastSensorType].OnProgressUpdate -= OnProgressUpdate;
-            sensorManagers[(int)lastSensorType].OnRecordedDataDone -= OnRecordedDone;
+            lastSensorManager.OnRealtimeUpdate -= OnRealtimeUpdate;
+            lastSensorManager.OnRecordUpdate -= OnRecordUpdate;
+            lastSensorManager.OnProgressUpdate -= OnProgressUpdate;
+            lastSensorManager.OnRecordedDataDone -= OnRecordedDone;
 
-            sensorManagers[(int)lastSensorType].Close();
+            lastSensorManager.Close();
             // The slot is cleared only after Close, so calls for that type made in between still
-            // reach the closing adapter.
-            sensorManagers[(int)lastSensorType] = null;
+            // reach the closing adapter; a new adapter stored there meanwhile stays.
+            Interlocked.CompareExchange(ref sensorManagers[(int)lastSensorType], null, lastSensorManager);
         });
     }
 

@@ -29,5 +29,6 @@ public class InternetManager :SingletonWithMono<InternetManager>
         {
             action(true);
         }
+        request.Dispose();
     }
 }

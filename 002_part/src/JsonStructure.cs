@@ -2,14 +2,14 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 
 /// <summary>
-/// An empty string maps to the first entry of Enum.GetValues instead of failing; any other value
+/// An empty string or a null maps to the first entry of Enum.GetValues instead of failing; any other value
 /// goes through the normal string-to-enum conversion.
 /// </summary>
 public class String2EnumWithEmptyConverter : Newtonsoft.Json.Converters.StringEnumConverter
 {
     public override object ReadJson(JsonReader reader, System.Type objectType, object existingValue, JsonSerializer serializer)
     {
-        if (string.IsNullOrEmpty(reader.Value.ToString()))
+        if (string.IsNullOrEmpty(reader.Value?.ToString()))
         {
             return System.Enum.GetValues(objectType).GetValue(0);
         }

@@ -64,12 +64,12 @@ public class LanguageManager : SingletonWithMono<LanguageManager>
 
         for (int i = 0; i < languagesTranslationStrings.Length; i++)
         {
-            if (!string.IsNullOrEmpty(languagesTranslationStrings[i]))
+            if (!string.IsNullOrWhiteSpace(languagesTranslationStrings[i]))
             {
-                // Only the text before the first colon is the key and only the part after it is
-                // kept, so a translation holding a colon is cut off there. A line with no colon
-                // throws an exception, and a repeated key throws from Add.
-                string[] languagesTranslation = languagesTranslationStrings[i].Split(':');
+                // The text before the first colon is the key and all after it is the translation,
+                // colons included. A line with no colon throws an exception, and a repeated key
+                // throws from Add.
+                string[] languagesTranslation = languagesTranslationStrings[i].Split(new[] { ':' }, 2);
 
                 // A literal backslash-n in the file becomes a real line break, and Trim also
                 // removes a trailing carriage return left by CRLF files.

@@ -114,8 +114,8 @@ public class LauncherManager : MonoBehaviour
         };
         patcherListener.OnFinish += () =>
         {
-            // Apply self-patch and close current executable
-            if (patcher.Operation == PatchOperation.SelfPatching)
+            // Apply self-patch and close current executable, only once self patching has succeeded
+            if (patcher.Operation == PatchOperation.SelfPatching && patcher.Result == PatchResult.Success)
             {
                 string selfPatcherExecutablePath = PatchUtils.GetDefaultSelfPatcherExecutablePath(SELFPATCHER_EXECUTABLE);
                 if (!string.IsNullOrEmpty(selfPatcherExecutablePath) && File.Exists(selfPatcherExecutablePath))
@@ -246,10 +246,15 @@ public class LauncherManager : MonoBehaviour
             patchNotes_Text.text = webRequest.downloadHandler.text;
         else
             Debug.LogError("Can't fetch patch notes: " + webRequest.error);
+        webRequest.Dispose();
     }
 
     private void RepairButtonClicked()
     {
+        // The running check or self patch keeps its patcher, whose finish the listener waits for
+        if (patcher != null && patcher.IsRunning)
+            return;
+
         playOrUpdateBtn_GO.GetComponent<Button>().interactable = false;
         InitializePatcher();
     }

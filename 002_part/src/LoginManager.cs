@@ -57,7 +57,16 @@ public class LoginManager : MonoBehaviour, LanguageInterface
     private void InitUI()
     {
         username_IF.text = PlayerPrefs.GetString("Username");
-        password_IF.text = PlayerPrefs.GetString("Password");
+        // The password is kept encrypted for this user account (DPAPI); one that can't be
+        // decrypted, or none, leaves the field empty.
+        try
+        {
+            password_IF.text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(PlayerPrefs.GetString("Password")), null, DataProtectionScope.CurrentUser));
+        }
+        catch (Exception)
+        {
+            password_IF.text = string.Empty;
+        }
         exitBtn_GO.GetComponent<Button>().onClick.AddListener(() =>
         {
             Application.Quit();
@@ -93,7 +102,7 @@ public class LoginManager : MonoBehaviour, LanguageInterface
         if (message.Success == 1)
         {
             PlayerPrefs.SetString("Username", username);
-            PlayerPrefs.SetString("Password", password);
+            PlayerPrefs.SetString("Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser)));
             AppConfig.Instance.BSN = message.EnterpriseLoginResult.BSN;
             AppConfig.Instance.MID = message.EnterpriseLoginResult.MID;
             AppConfig.Instance.DownloadCsvPermission = message.EnterpriseLoginResult.DownloadCsvPermission;

@@ -388,6 +388,11 @@ public class SensorPairManager : MonoBehaviour, LanguageInterface
             {
                 Text memoryAvailableText = memoryAvailable_GO.transform.Find("Value").gameObject.GetComponent<Text>();
                 memoryAvailable = await SingletonWithMono<InertialSensorManager>.Instance.GetMemoryAvailable(sensorAddress);
+                // A panel opened for another sensor meanwhile is left to that call.
+                if (currentSensorInfoAddress != sensorAddress)
+                {
+                    return;
+                }
                 memoryAvailableText.text = memoryAvailable.ToString() + " %";
                 memoryAvailable_GO.transform.Find("EraseBtn").gameObject.SetActive(true);
             }

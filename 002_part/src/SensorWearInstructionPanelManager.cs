@@ -120,7 +120,7 @@ public class SensorWearInstructionPanelManager : MonoBehaviour, LanguageInterfac
 
         // Coroutines cannot start on an inactive object, so the layout refresh is skipped while
         // the panel is hidden.
-        if (gameObject.activeSelf)
+        if (gameObject.activeInHierarchy)
         {
             StartCoroutine(Utilities.RefreshGameObjectWithLayoutGroup(instructionPage_GO[0]));
             StartCoroutine(Utilities.RefreshGameObjectWithLayoutGroup(instructionPage_GO[1]));

@@ -94,6 +94,10 @@ public class SettingManager : MonoBehaviour, LanguageInterface
         {
             sensorToggle_Text[i].text = SingletonWithMono<LanguageManager>.Instance.GetText(SettingPanel.Sensor.ToString());
         }
+        for (int i = 0; i < deviceToggle_Text.Length; i++)
+        {
+            deviceToggle_Text[i].text = SingletonWithMono<LanguageManager>.Instance.GetText(SettingPanel.Device.ToString());
+        }
         generalTitle_Text.text = SingletonWithMono<LanguageManager>.Instance.GetText(SettingPanel.General.ToString());
         languageTitle_Text.text = SingletonWithMono<LanguageManager>.Instance.GetText("Language");
         subtitleLanguageHeader_Text.text = SingletonWithMono<LanguageManager>.Instance.GetText("Subtitle");

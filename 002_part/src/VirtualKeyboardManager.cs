@@ -19,6 +19,7 @@ public class VirtualKeyboardManager
             Process vkP = new Process();
             vkP.StartInfo = vkPSI;
             vkP.Start();
+            vkP.Dispose();
         }
         catch (Exception _e)
         {

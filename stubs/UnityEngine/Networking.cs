@@ -40,7 +40,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -111,6 +111,13 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
             }
             done = true;
+        }
+
+        /// <summary>
+        /// Nothing is held once the fetch has ended: the response is released as it is read.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

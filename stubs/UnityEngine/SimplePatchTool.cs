@@ -198,10 +198,7 @@ namespace SimplePatchToolCore
                 {
                     listener?.RaiseLog("Failed: " + details);
                 }
-                else
-                {
-                    listener?.RaiseFinish();
-                }
+                listener?.RaiseFinish();
             });
         }
 
