@@ -66,6 +66,12 @@ public class AndroidTests : IDisposable
         Task<bool> refused = m.ConnectSensor(C);
         Play("onDotConnectionChanged", C, 3);
         Assert.False(Done(refused));
+        Task<bool> dropped = m.ConnectSensor(C);
+        foreach (int state in new[] { 2, 3 }) // drops before its init is done: a late init and notification are not taken
+            Play("onDotConnectionChanged", C, state);
+        Assert.False(Done(dropped));
+        Play("onDotInitDone", C);
+        Play("onDotRecordingNotification", C, true);
         m.DisconnectSensor(A);
         Play("onDotConnectionChanged", B, 3); // the plug-in drops B: released
         Assert.Equal(0, m.GetConnectedSensorCount());
@@ -101,9 +107,10 @@ public class AndroidTests : IDisposable
         Play("onDotFirmwareVersionRead", A, "2.6.0");
         // The manager keeps neither: it asks the wrapper.
         Assert.Equal("0 () ()", $"{m.GetBatteryLevel(A)} ({m.GetFirmwareVersion(A)}) ({m.GetHardwareVersion(A)})");
+        // The wrapper's flash-info request fails, so no reply comes: 0 at once, and a late reply is not taken.
         Task<int> memory = m.GetMemoryAvailable(A);
         Play("onDotRequestFlashInfoDone", A, 250, 1000);
-        Assert.Equal(75, Done(memory));
+        Assert.Equal(0, Done(memory));
     }
 
     [Fact]
@@ -185,6 +192,26 @@ public class AndroidTests : IDisposable
     }
 
     [Fact]
+    public void MotiSamplesWithADecimalPointParseOnACommaLocale()
+    {
+        var moti = new MOTiManager();
+        const string cb = "com.jmex.moti.libmoti.ZALDATOTiDeviceCallback";
+        var device = new AndroidJavaObject("com.jmex.moti.libmoti.MOTiDevice", A);
+        // The scan's list as the Java side hands it (the wrapper hands on none); the device reports the address "".
+        moti.MOTiDeviceScanned(new List<MOTiDevice> { new MOTiDevice(device) });
+        Task<bool> connect = moti.ConnectSensor("");
+        AndroidJavaProxy.Play(cb, "onMOTiConnectionChanged", device, MOTiDevice.CONNECTION_STATE_CONNECTED);
+        Assert.True(Done(connect));
+        var live = new List<InertialDataUpdateEventArgs>();
+        moti.OnRealtimeUpdate += (s, e) => live.Add(e);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { AndroidJavaProxy.Play(cb, "onSensorMotionReceived", device, 1, 5000L, (sbyte)0, "0.5,0,1.5", "0,0,0", "0,0,0", "1,0,0,0"); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Equal(new Vector3(-1.5f, 0.5f, 0), Assert.Single(live).accelerations);
+    }
+
+    [Fact]
     public void PayloadQuaternionGivesZxyEulerMappedForLiveAndExport()
     {
         InertialSensorManager m = Dots(A);
@@ -223,7 +250,7 @@ public class AndroidTests : IDisposable
         Play("onDotRequestFlashInfoDone", A, 250, 1000);
         Task<int> second = m.GetMemoryAvailable(A);
         Play("onDotRequestFlashInfoDone", A, 500, 1000);
-        Assert.Equal("75 50", Done(first) + " " + Done(second));
+        Assert.Equal("0 0", Done(first) + " " + Done(second)); // failed requests: a reply goes to neither
         Task erase = m.EraseFlash(A);
         Play("onDotEraseDone", A, true);
         Play("onDotEraseDone", A, true); // a second Start of the erase task would throw

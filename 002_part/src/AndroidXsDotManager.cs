@@ -188,13 +188,15 @@ public class AndroidXsDotManager : BaseSensorManager
         Action<string, bool> dotOnDotRecordingNotification = null;
         dotConnectionChanged = (string addr, CONNECT_TYPE type) =>
         {
-            // Connecting is an intermediate state, so the handler stays subscribed until a final
-            // state arrives.
+            // Connecting is an intermediate state, and a sensor can still drop after connected
+            // until the connection completes, so the handler stays subscribed until then.
             if (addr == address && type != CONNECT_TYPE.CONN_STATE_CONNECTING)
             {
-                xSensCB.dotConnectionChanged -= dotConnectionChanged;
                 if (type == CONNECT_TYPE.CONN_STATE_DISCONNECTING)
                 {
+                    xSensCB.dotConnectionChanged -= dotConnectionChanged;
+                    xSensCB.dotInitDone -= dotInitDone;
+                    xSensCB.dotRecordingNotification -= dotOnDotRecordingNotification;
                     Debug.Log(tagName + " Cannot open device " + address);
                     tcs.SetResult(false);
                     return;
@@ -227,6 +229,7 @@ public class AndroidXsDotManager : BaseSensorManager
             {
                 Debug.Log("dotOnDotRecordingNotification: " + isSuccess);
                 xSensCB.dotRecordingNotification -= dotOnDotRecordingNotification;
+                xSensCB.dotConnectionChanged -= dotConnectionChanged;
                 //required to get live data
                 XSensSdkMgr.setActive(addr, true);
                 // These Add calls throw if the address is already present, so ConnectSensor must
@@ -472,6 +475,7 @@ public class AndroidXsDotManager : BaseSensorManager
                 xSensCB.dotRequestFileInfoDone += dotRequestFileInfoDone;
                 if (!XSensSdkMgr.requestFileInfo(address))
                 {
+                    xSensCB.dotRequestFileInfoDone -= dotRequestFileInfoDone;
                     Debug.Log(tagName + " " + address + " request file info failed.");
                     tcs.SetResult(false);
                 }
@@ -519,9 +523,9 @@ public class AndroidXsDotManager : BaseSensorManager
                 }
                 catch(Exception e)
                 {
-                    // If parsing throws, the task is never completed and the caller's await does
-                    // not return.
+                    // If parsing throws, the export has not started.
                     Debug.Log(e);
+                    tcs.SetResult(false);
                 }
                 
             }
@@ -530,6 +534,7 @@ public class AndroidXsDotManager : BaseSensorManager
         xSensCB.dotRequestFlashInfoDone += dotRequestFlashInfoDone;
         if (!XSensSdkMgr.requestFlashInfo(address))
         {
+            xSensCB.dotRequestFlashInfoDone -= dotRequestFlashInfoDone;
             Debug.Log(tagName + " " + address + " request flash info failed.");
             return false;
         }
@@ -595,7 +600,7 @@ public class AndroidXsDotManager : BaseSensorManager
 
     /// <summary>
     /// The result is the free flash as a whole percentage, truncated. For example, used 250 of
-    /// total 1000 gives 75.
+    /// total 1000 gives 75. A failed request gives 0.
     /// </summary>
     public override async Task<int> GetMemoryAvailable(string address)
     {
@@ -612,7 +617,12 @@ public class AndroidXsDotManager : BaseSensorManager
         };
         // Subscribe before the request, so a fast reply is not missed.
         xSensCB.dotRequestFlashInfoDone += dotRequestFlashInfoDone;
-        XSensSdkMgr.requestFlashInfo(address);
+        if (!XSensSdkMgr.requestFlashInfo(address))
+        {
+            xSensCB.dotRequestFlashInfoDone -= dotRequestFlashInfoDone;
+            Debug.Log(tagName + " " + address + " request flash info failed.");
+            return 0;
+        }
         return await tcs.Task;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -195,9 +196,10 @@ public class MOTiManager : BaseSensorManager
         }
 
         //handle acc gyro quat
-        float[] accs = Array.ConvertAll(acc.Split(",", StringSplitOptions.None), float.Parse);
-        float[] gyros = Array.ConvertAll(gyro.Split(",", StringSplitOptions.None), float.Parse);
-        float[] motions = Array.ConvertAll(motion.Split(",", StringSplitOptions.None), float.Parse);
+        // The plug-in writes the numbers with a decimal point, whatever the phone's locale.
+        float[] accs = Array.ConvertAll(acc.Split(",", StringSplitOptions.None), s => float.Parse(s, CultureInfo.InvariantCulture));
+        float[] gyros = Array.ConvertAll(gyro.Split(",", StringSplitOptions.None), s => float.Parse(s, CultureInfo.InvariantCulture));
+        float[] motions = Array.ConvertAll(motion.Split(",", StringSplitOptions.None), s => float.Parse(s, CultureInfo.InvariantCulture));
 
         // Axes are remapped from the device frame to the display frame: output X is the negated
         // device Z, Y is device X, Z is the negated device Y. Changing any sign or index here
@@ -635,9 +637,10 @@ public class MOTiDeviceCallback : AndroidJavaProxy
         callback.OnBatteryLevelReceived(motiDevice, level);
     }
 
-    public void onCalibrationResetSuccess(MOTiDevice device)
+    public void onCalibrationResetSuccess(AndroidJavaObject device)
     {
-        callback.OnCalibrationResetSuccess(device);
+        MOTiDevice motiDevice = GetMOTiFromAJO(device);
+        callback.OnCalibrationResetSuccess(motiDevice);
     }
 
     public void onCalibrationValueReceived(AndroidJavaObject device, string value)
@@ -648,9 +651,9 @@ public class MOTiDeviceCallback : AndroidJavaProxy
 
     private MOTiDevice GetMOTiFromAJO(AndroidJavaObject ajo)
     {
-        // Lookup matches on this address value, so every call looks for the same key and reuses
-        // the first cached device, refreshing its Java object.
-        string address = string.Empty;
+        // Lookup matches on the device's address, so each device is cached once and its Java
+        // object is refreshed on later calls.
+        string address = new MOTiDevice(ajo).GetAddress();
 
         MOTiDevice result;
         var existed = motiAry.FindIndex(m => m.GetAddress() == address);
