@@ -18,9 +18,9 @@ public class XsDotRuleTests
         string a = D2.Address;
         using (var probe = new XsDotConnectionManager())
         {
-            // Not 0: XsDotCallBack(0) spins for ever on the second packet.
-            XsDotCallBack all = new XsDotCallBack(1000), three = new XsDotCallBack(3), one = new XsDotCallBack(1);
-            foreach (XsDotCallBack c in new[] { all, three, one })
+            // A cap of 0 keeps one packet, as 1 does.
+            XsDotCallBack all = new XsDotCallBack(1000), three = new XsDotCallBack(3), one = new XsDotCallBack(1), zero = new XsDotCallBack(0);
+            foreach (XsDotCallBack c in new[] { all, three, one, zero })
                 probe.addXsDotCallbackHandler(c);
             Assert.True(probe.enableDeviceDetection());
             XsPortInfo port = null;
@@ -39,6 +39,7 @@ public class XsDotRuleTests
                 Assert.Equal((sent[i - 1] + 1) % D2.Rows.Length, sent[i]);
             Assert.Equal(sent.Skip(sent.Count - 3), Drain(three, a));
             Assert.Equal(new[] { sent.Last() }, Drain(one, a));
+            Assert.Equal(new[] { sent.Last() }, Drain(zero, a));
             Assert.False(three.getNextPacket(a).containsOrientation());
         }
     }

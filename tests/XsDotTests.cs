@@ -63,6 +63,16 @@ public class XsDotTests : IDisposable
         CheckLive(live, Turned(D1.Rows));
         Assert.True(m.RevertHeading(D1.Address));
         CheckLive(live, D1.Rows);
+        // A second sensor connects while a slow listener holds the poller in its pass; the data goes on.
+        var entered = new ManualResetEventSlim();
+        var release = new ManualResetEventSlim();
+        EventHandler<InertialDataUpdateEventArgs> hold = (s, e) => { entered.Set(); release.Wait(); };
+        m.OnRealtimeDataUpdate += hold;
+        Assert.True(entered.Wait(5000));
+        Assert.True(Done(m.ConnectSensor(D2.Address)));
+        m.OnRealtimeDataUpdate -= hold;
+        release.Set();
+        CheckLive(live, D1.Rows);
         Assert.True(m.StopMeasurement(D1.Address));
         Thread.Sleep(100);
         int sent = Count(live);

@@ -752,7 +752,7 @@ public class WindowsXsDotManager : BaseSensorManager
             scannedSensors.Clear();
             scannedXsPortInfos.Clear();
 
-            foreach (XsPortInfo portInfo in xsDotCallBack.getDetectedDots())
+            foreach (XsPortInfo portInfo in xsDotCallBack.getDetectedDots().ToList())
             {
                 // Keyed by Bluetooth address, and Add throws on duplicates. The code relies on the
                 // SDK list holding each address once.
@@ -776,13 +776,13 @@ public class WindowsXsDotManager : BaseSensorManager
         while (!stopMeasuring)
         {
             // 尝试处理每台设备的数据包
-            foreach (var item in connectedXsDotDevices)
+            foreach (var item in connectedXsDotDevices.ToList())
             {
                 // Availability is checked by dictionary key, which is the Bluetooth address used
                 // in ConnectSensor, and the packet is then fetched by the port's address string.
                 if (xsDotCallBack.packetAvailable(item.Key))
                 {
-                    XsDataPacket packet = xsDotCallBack.getNextPacket(connectedXsDotDevices[item.Key].portInfo().bluetoothAddress().toString());
+                    XsDataPacket packet = xsDotCallBack.getNextPacket(item.Value.portInfo().bluetoothAddress().toString());
                     // Packets missing any of orientation, gyro or acceleration are dropped without
                     // an event, but they are still disposed below.
                     if (packet.containsOrientation() && packet.containsCalibratedGyroscopeData() && packet.containsCalibratedAcceleration())
@@ -806,7 +806,7 @@ public class WindowsXsDotManager : BaseSensorManager
                         currentSensorGyro[item.Key] = gyroscope;
                         // The sample time is sent as 0 for live data. Only the recording and
                         // export paths pass sampleTimeFine.
-                        OnRealtimeUpdate?.Invoke(this, new InertialDataUpdateEventArgs(connectedXsDotDevices[item.Key].portInfo().bluetoothAddress().toString(), 0, accelerometer, gyroscope, mappedEuler, quaternion));
+                        OnRealtimeUpdate?.Invoke(this, new InertialDataUpdateEventArgs(item.Value.portInfo().bluetoothAddress().toString(), 0, accelerometer, gyroscope, mappedEuler, quaternion));
                     }
                     // Each packet is disposed after use, whether or not it was complete.
                     packet.Dispose();

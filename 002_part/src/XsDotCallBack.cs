@@ -137,9 +137,9 @@ public class XsDotCallBack : XsDotCallback
             {
                 return false;
             }
-        }
 
-        return NumberOfPacketsInBuffer[bluetoothAddress] != 0;
+            return NumberOfPacketsInBuffer[bluetoothAddress] != 0;
+        }
     }
 
     /// <summary>
@@ -183,7 +183,7 @@ public class XsDotCallBack : XsDotCallback
             if (NumberOfPacketsInBuffer.ContainsKey(bluetoothAddress))
             {
                 // 缓冲区已满，移除最旧的条目
-                while (NumberOfPacketsInBuffer[bluetoothAddress] >= MaxNumberOfPacketsInBuffer)
+                while (NumberOfPacketsInBuffer[bluetoothAddress] != 0 && NumberOfPacketsInBuffer[bluetoothAddress] >= MaxNumberOfPacketsInBuffer)
                 {
                     getNextPacket(bluetoothAddress);
                 }
