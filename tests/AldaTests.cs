@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -112,10 +113,12 @@ public class AldaTests
     public void SensorStreamsSamplesBetweenStartAndStop()
     {
         var ttys = new List<string>();
-        Process standIn = StartStandIn(1, ttys);
+        Process standIn = StartStandIn(2, ttys);
         var sensor = new InertialSensor(ttys[0]);
         var updates = new BlockingCollection<double[]>();
         sensor.OnUpdate += (s, e) => updates.Add(new[] { e.a.Ax, e.a.Ay, e.a.Az, e.w.Wx, e.w.Wy, e.w.Wz, e.r.Roll, e.r.Pitch, e.r.Yaw });
+        var reads = new ConcurrentQueue<int>();
+        sensor.serialPort.DataReceived += (s, e) => reads.Enqueue(e.Data.Length);
         try
         {
             sensor.Open();
@@ -128,6 +131,8 @@ public class AldaTests
                 Assert.True(k >= 0, "not a sample: " + string.Join(",", v));
                 seen.Add(k);
             }
+            // Each read hands on the bytes read: whole frames as the stand-in writes them, no padding.
+            Assert.All(reads, n => Assert.Equal(0, n % AldaStandIn.Sensor.Frame(new short[9]).Length));
 
             sensor.Close();
             Assert.Equal(ttys[0] + " stop", ReadLine(standIn));
@@ -139,6 +144,17 @@ public class AldaTests
             sensor.OnClosed += (s, e) => closed = e.IsClosed;
             sensor.Close();
             Assert.True(closed);
+
+            // A listed port closes by its index while the main port is closed.
+            sensor.ls_serialPort.Add(new ReliableSerialPort(ttys[1], 921600, Parity.None, 8, StopBits.One));
+            sensor.OpenList(0);
+            Assert.Equal(ttys[1] + " start", ReadLine(standIn));
+            sensor.Close(0);
+            Assert.Equal(ttys[1] + " stop", ReadLine(standIn));
+            for (int i = 0; i < 50 && sensor.ls_serialPort[0].IsOpen; i++)
+            {
+                Thread.Sleep(100);
+            }
         }
         finally
         {
@@ -147,11 +163,11 @@ public class AldaTests
     }
 
     /// <summary>
-    /// 512-byte chunks as ReliableSerialPort hands them on: the parts from the start, zeros after.
+    /// A chunk as ReliableSerialPort hands it on: the bytes read, here the parts.
     /// </summary>
     static byte[] Chunk(params byte[][] parts)
     {
-        return parts.SelectMany(p => p).Concat(new byte[512]).Take(512).ToArray();
+        return parts.SelectMany(p => p).ToArray();
     }
 
     [Fact]
@@ -165,10 +181,8 @@ public class AldaTests
         byte[] badSum = (byte[])first.Clone();
         badSum[badSum.Length - 1]++;
 
-        byte[] chunk = Chunk(new byte[] { 0x01, 0xAD, 0x07 }, badSum, AldaStandIn.Sensor.Frame(new short[9]), first);
-        // A frame split over two chunks is lost, and so is one cut short inside a chunk.
-        Array.Copy(second, 0, chunk, 500, 12);
-        sensor.serialPort.OnDataReceived(chunk);
+        // A frame split over two chunks is lost, and so is one cut short inside a chunk; a chunk's last frame is kept.
+        sensor.serialPort.OnDataReceived(Chunk(new byte[] { 0x01, 0xAD, 0x07 }, badSum, AldaStandIn.Sensor.Frame(new short[9]), first, second.Take(12).ToArray()));
         sensor.serialPort.OnDataReceived(Chunk(second.Skip(12).ToArray(), first.Take(10).ToArray(), second));
 
         Assert.Equal(new[] { 30.0, -170.0 }, yaws);
@@ -188,5 +202,16 @@ public class AldaTests
 
         var r = new Rotations(180) { RawsInShort = new short[] { 32767, 32767, -32767 } };
         Assert.Equal(new[] { 180.0, -180, 180 }, new[] { r.Roll, r.Pitch, r.Yaw });
+
+        Assert.Equal(new[] { 2.0, 2, 0 }, new Given(new short[] { 32767, 0, 100 }, new short[] { 0, -32767, 100 }, 2).Values);
+    }
+
+    /// <summary>
+    /// Data built with its raws, offsets and full scale at once.
+    /// </summary>
+    class Given : InertialData
+    {
+        public Given(short[] raw, short[] offset, double fullscale) : base(raw, offset, fullscale) { }
+        public double[] Values => values;
     }
 }

@@ -25,6 +25,11 @@ public class ALDAManager : BaseSensorManager
     /// </summary>
     private Dictionary<string, ZALDATO.Bike.InertialSensor> connectedALDA;
 
+    /// <summary>
+    /// Counts the scans started, so a polling loop that a newer scan replaced stops.
+    /// </summary>
+    private int scanCount;
+
     public ALDAManager()
     {
         // All eight feature flags are false. This adapter reports no battery, blink, storage,
@@ -58,17 +63,18 @@ public class ALDAManager : BaseSensorManager
         if (!isBleScanning)
         {
             isBleScanning = true;
+            int scan = ++scanCount;
 
             ThreadPool.QueueUserWorkItem((object callBack) =>
             {
-                GetScannedSensor();
+                GetScannedSensor(scan);
             });
         }
     }
 
     /// <summary>
     /// Only clears the flag. The polling loop sees it within about one second and then clears the
-    /// scanned list itself.
+    /// scanned list itself, unless a newer scan has started meanwhile.
     /// </summary>
     public override void StopScanSensor()
     {
@@ -77,20 +83,18 @@ public class ALDAManager : BaseSensorManager
     }
 
     /// <summary>
-    /// Only a port listed in GearDongleFinder.ListCP210xComPortName is accepted. Any other address
-    /// returns false without opening anything.
+    /// Only a port listed in GearDongleFinder.ListCP210xComPortName and not yet connected is
+    /// accepted. Any other address returns false without opening anything.
     /// </summary>
     public override async Task<bool> ConnectSensor(string address)
     {
         return await Task.Run(() =>
         {
-            if (GearDongleFinder.ListCP210xComPortName.Contains(address))
+            if (GearDongleFinder.ListCP210xComPortName.Contains(address) && !connectedALDA.ContainsKey(address))
             {
                 ZALDATO.Bike.InertialSensor ALDA = new ZALDATO.Bike.InertialSensor(address);
                 ALDA.OnUpdate += InertialSensor_OnUpdate;
                 ALDA.Open();
-                // Dictionary.Add throws if the address is already present, so connecting the same
-                // port a second time fails.
                 connectedALDA.Add(address, ALDA);
                 connectedSensors.Add(address, new DeviceInfo() { DeviceName = address, Address = address });
                 // Seeds zero readings so the getters have a value before the first update arrives.
@@ -282,11 +286,11 @@ public class ALDAManager : BaseSensorManager
         OnRealtimeUpdate.Invoke(this, e1);
     }
 
-    private void GetScannedSensor()
+    private void GetScannedSensor(int scan)
     {
         scannedSensors.Clear();
 
-        while (isBleScanning)
+        while (isBleScanning && scan == scanCount)
         {
             // Waits about one second per pass. The predicate never returns true, so this is a
             // plain timed wait.
@@ -300,7 +304,11 @@ public class ALDAManager : BaseSensorManager
                 scannedSensors[ports[i]] = new DeviceInfo() { DeviceName = "ALDA", Address = ports[i] };
             }
         }
-        // Empties the list once scanning stops, so results do not outlive the scan.
-        scannedSensors.Clear();
+        // Empties the list once scanning stops, so results do not outlive the scan. A loop that a
+        // newer scan replaced leaves the list to it.
+        if (scan == scanCount)
+        {
+            scannedSensors.Clear();
+        }
     }
 }

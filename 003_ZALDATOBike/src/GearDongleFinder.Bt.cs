@@ -25,6 +25,7 @@ namespace ZALDATO.Bike
                     btPortList.Add(new BtComPort() { portName = rk.GetValue(s) as String });
                 }
             }
+            rk.Close();
             return btPortList;
         }
     }

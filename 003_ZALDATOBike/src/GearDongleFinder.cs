@@ -48,9 +48,11 @@ namespace ZALDATO.Bike
         private static List<CP210xComPort> GetCP210xComPortList()
         {
             RegistryKey rk = Registry.LocalMachine;
-            rk = rk.OpenSubKey("HARDWARE");
-            rk = rk.OpenSubKey("DEVICEMAP");
-            rk = rk.OpenSubKey("SERIALCOMM");
+            using (RegistryKey hardware = rk.OpenSubKey("HARDWARE"))
+            using (RegistryKey deviceMap = hardware.OpenSubKey("DEVICEMAP"))
+            {
+                rk = deviceMap.OpenSubKey("SERIALCOMM");
+            }
             // A missing SERIALCOMM key yields an empty list rather than an exception, so callers
             // see it the same as no adapter plugged in.
             if (rk == null)
@@ -81,6 +83,7 @@ namespace ZALDATO.Bike
                     }
                 );
             }
+            rk.Close();
             return CP210xPortList;
         }
 

@@ -73,9 +73,9 @@ namespace ZALDATO.Bike
         #endregion  Properties
         public InertialData(short[] raw, short[] offset, double fullscale)
         {
-            RawsInShort = raw;
             OffsetsInShort = offset;
             FullScale = fullscale;
+            RawsInShort = raw;
         }
         public InertialData(double fullscale) : this(new short[dataLength], new short[dataLength], fullscale) { }
         public InertialData() : this(1) { }

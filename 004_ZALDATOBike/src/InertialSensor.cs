@@ -74,9 +74,9 @@ namespace ZALDATO.Bike
 
                 ReliableSerialPort serialPort = (ReliableSerialPort)sender;
                 DataLen = e.Data.Length;
-                // Each chunk is parsed on its own, and chunks of 32 bytes or fewer are ignored. A
-                // frame must fit inside one chunk.
-                if (e.Data.Length > 32)
+                // Each chunk is parsed on its own, and chunks shorter than the 24 bytes that the
+                // parser reads of a frame are ignored. A frame must fit inside one chunk.
+                if (e.Data.Length > 23)
                 {
                     //prefix span
                     if (!found1stPrefix)
@@ -90,7 +90,7 @@ namespace ZALDATO.Bike
                         }
                     }
 
-                    if (found1stPrefix & ((DataLen - startPos) > 32))
+                    if (found1stPrefix & ((DataLen - startPos) > 23))
                     {
                         DataLen = 0;
                         found1stPrefix = false;
@@ -119,7 +119,7 @@ namespace ZALDATO.Bike
 
                 ReliableSerialPort serialPort = (ReliableSerialPort)sender;
                 DataLen = e.Data.Length;
-                if (e.Data.Length > 32)
+                if (e.Data.Length > 23)
                 {
                     //prefix span
                     if (!found1stPrefix)
@@ -131,7 +131,7 @@ namespace ZALDATO.Bike
                         }
                     }
 
-                    if (found1stPrefix & ((DataLen - startPos) > 32))
+                    if (found1stPrefix & ((DataLen - startPos) > 23))
                     {
                         DataLen = 0;
                         found1stPrefix = false;
@@ -147,12 +147,12 @@ namespace ZALDATO.Bike
             catch { }
         }
         /// <summary>
-        /// Consumes frames from the front of rawDataList. It stops once 32 bytes or fewer remain,
+        /// Consumes frames from the front of rawDataList. It stops once 23 bytes or fewer remain,
         /// and those stay until the next chunk replaces the list.
         /// </summary>
         private void DismantlingDataPacket(string portName)
         {
-            while (rawDataList.Count > 32)
+            while (rawDataList.Count > 23)
             {
                 // команда
                 ushort cmd = (ushort)((rawDataList[0] * 256) + rawDataList[1]);
@@ -200,7 +200,7 @@ namespace ZALDATO.Bike
                         {
                             // This drops the prefix, the length and the first payload byte, so
                             // index 0 is now the second payload byte. The loop guard leaves at
-                            // least 29 bytes here, so indexes 0 to 19 are in range.
+                            // least 20 bytes here, so indexes 0 to 19 are in range.
                             rawDataList.RemoveRange(0, 4);
                             if (rawDataList[0] == 0 && rawDataList[1] == 0 && rawDataList[2] == 0 && rawDataList[3] == 0 &&
                                 rawDataList[4] == 0 && rawDataList[5] == 0 && rawDataList[6] == 0 && rawDataList[7] == 0 &&
@@ -246,7 +246,7 @@ namespace ZALDATO.Bike
         /// </summary>
         private void DismantlingDataPacket2(string portName)
         {
-            while (rawDataList2.Count > 32)
+            while (rawDataList2.Count > 23)
             {
                 // команда
                 ushort cmd = (ushort)((rawDataList2[0] * 256) + rawDataList2[1]);
@@ -310,7 +310,7 @@ namespace ZALDATO.Bike
                                 rawDataList2.RemoveRange(0, len);
 
                                 // перенос в события
-                                OnUpdate(this, new InertialDataUpdateEventArg(a, w, r, portName));
+                                OnUpdate(this, new InertialDataUpdateEventArg(ls_acc[mlsPortName.IndexOf(portName)], ls_AngVel[mlsPortName.IndexOf(portName)], ls_rot[mlsPortName.IndexOf(portName)], portName));
                             }
                         }
                     }
@@ -419,7 +419,7 @@ namespace ZALDATO.Bike
         }
         public void Close(int portIndex)
         {
-            if (serialPort.IsOpen)
+            if (ls_serialPort[portIndex].IsOpen)
             {
                 Task.Run(() =>
                 {

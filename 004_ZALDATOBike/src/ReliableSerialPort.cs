@@ -5,8 +5,8 @@ using System.Threading;
 namespace ZALDATO.Bike
 {
     /// <summary>
-    /// Reads continuously with BeginRead and raises its own DataReceived event with whole byte
-    /// buffers.
+    /// Reads continuously with BeginRead and raises its own DataReceived event with the bytes
+    /// each read returns.
     /// </summary>
     public class ReliableSerialPort : SerialPort
     {
@@ -51,7 +51,7 @@ namespace ZALDATO.Bike
                             try
                             {
                                 Thread.Sleep(11);
-                                BaseStream.EndRead(ar);
+                                Array.Resize(ref buffer, BaseStream.EndRead(ar));
                                 OnDataReceived(buffer);
                                 // A fresh buffer is allocated so handlers keep the array they were
                                 // given.
