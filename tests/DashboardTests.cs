@@ -25,12 +25,13 @@ public class DashboardTests
     static readonly string[] Keys = { "RshankImuPos", "LshankImuPos", "PelvisImuPos" };
 
     /// <summary>
-    /// The calibration's hand-over: the subject, its id and the cycling handler on these addresses;
-    /// calibrated when asked. Then scene 3, as SingleSubjectManager loads it.
+    /// The calibration's hand-over: the subject, its id and the cycling handler on these addresses
+    /// (a null one: no sensor on that segment); calibrated when asked. Then scene 3, as
+    /// SingleSubjectManager loads it.
     /// </summary>
     static CyclingAlgorithmHandler EnterDashboard(Host host, string[] addresses, bool calibrate)
     {
-        var subject = new Subject("S1", "rider", "Rider") { Sensors = Enumerable.Range(0, 3).ToDictionary(i => Keys[i], i => new DeviceInfo { Address = addresses[i] }) };
+        var subject = new Subject("S1", "rider", "Rider") { Sensors = Enumerable.Range(0, 3).Where(i => addresses[i] != null).ToDictionary(i => Keys[i], i => new DeviceInfo { Address = addresses[i] }) };
         SubjectManager.Instance.AddSubject(subject);
         AppConfig.Instance.CurrentSubjectId = subject.Id;
         AlgorithmManager.Instance.SetAlgorithm(Algorithm.Cycling, "FW" + Guid.NewGuid(), subject.Sensors.ToDictionary(k => k.Key, k => k.Value.Address));
@@ -134,6 +135,18 @@ public class DashboardTests
             Assert.Equal(views.Select((v, i) => i == click % 3), views.Select(v => Headless.Find("Dashboard/" + v).activeSelf));
             host.Do("click Dashboard/switchViewBtn_GO");
         }
+    }
+
+    [Fact]
+    public void BaselineOfTheOnlyShankWithASensor()
+    {
+        using var host = new Host(2);
+        InertialSensorManager.Instance.SetSensorType(SensorType.ALDA);
+        EnterDashboard(host, new[] { "a", null, "c" }, false);
+        host.Do("wait 0.1", "click Dashboard/customBaseLineBtn_GO[0]");
+        CustomBaseLIne baseline = At<CyclingDashboardController>("").GetCustomBaseLine();
+        Assert.True(baseline.HasPoint(baseline.RightShank));
+        Assert.Equal(2, At<LineChart>("shankTrajectoryChart_GO[0]").GetSerie("CustomBaseLIne").data.Count);
     }
 
     [Fact]

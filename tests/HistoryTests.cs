@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using XCharts.Runtime;
@@ -86,12 +89,13 @@ public class HistoryTests
         Assert.Equal(new[] { "FW1/Date/DateText: 2024-03-01", "FW1/Date/TimeText: 10:00:00", "FW1/TrialCountText: 2" }, Shown(Sessions));
 
         // Another subject through the login panel: its sessions load in place.
-        host.Do("click History/sessionList_GO/switchSubjectBtn_GO");
+        host.Do("click History/sessionList_GO/switchSubjectBtn_GO", "click History/sessionList_GO/switchSubjectBtn_GO");
         var login = Headless.Find("History/subjectLoginPanel_GO").GetComponent<SubjectLoginPanelManager>();
         Assert.True(login.gameObject.activeSelf);
         AppConfig.Instance.LastSubjectId = "S2";
         AppConfig.Instance.LastSubjectAccount = "bob02";
         var raise = (SubjectLoginPanelManager.OnLogin)typeof(SubjectLoginPanelManager).GetField("OnSubjectLogin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
+        Assert.Single(raise.GetInvocationList());
         raise(login, "bob02", new SubjectLoginMessage { Success = 1, SubjectLoginResult = new SubjectLoginResult { SubjectId = "S2", SubjectName = "Bob Wu" } });
         host.Do();
         Assert.False(login.gameObject.activeSelf);
@@ -103,6 +107,32 @@ public class HistoryTests
         Assert.False(Headless.Find("History/sessionList_GO").activeSelf);
         host.Do("click History/homeBtn_GO");
         Assert.NotNull(Headless.Find("Menu"));
+    }
+
+    /// <summary>
+    /// A server that has not answered yet.
+    /// </summary>
+    class Unanswered : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token) => new TaskCompletionSource<HttpResponseMessage>().Task;
+    }
+
+    [Fact]
+    public void ASubjectPickedWhileSessionsLoadStartsNoSecondLoad()
+    {
+        using Host host = Open();
+        HandSubjects();
+        HttpClient client = HttpTool.httpClient;
+        HttpTool.httpClient = new HttpClient(new Unanswered());
+        try
+        {
+            host.Do("click " + Subjects + "S1", "click History/homeBtn_GO", "click " + Subjects + "S2");
+            Assert.True(NoMac || Headless.Find("History/subjectList_GO").activeSelf);
+        }
+        finally
+        {
+            HttpTool.httpClient = client;
+        }
     }
 
     [Fact]
@@ -205,7 +235,10 @@ public class HistoryTests
     public void TrajectorySwitchRedrawsAndALegendClickHidesATrial()
     {
         using Host host = OpenSessions();
-        HandTrials(host);
+        // Trial 3 has no left-leg points, so no leg chart draws it, in either mode.
+        SingleTrialResult oneLeg = Trial(3, "85", 0);
+        oneLeg.CyclingResult.Trajectory.LeftShank = new List<TrajectoryPoints>();
+        HandTrials(host).AddTrial(oneLeg);
         host.Do($"click {Panel}showTrajectroyPanelBtn_GO");
         LineChart right = Headless.Find(Charts + "shankTrajectoryChart_GO[0]").GetComponent<LineChart>();
         Assert.Matches("^Serie0: 0 pts; Trial1: 181 pts, .*; Trial1CustomBaseLIne: 2 pts, .*; Trial2: 181 pts, .*$", host.Show(Charts + "shankTrajectoryChart_GO[0]"));

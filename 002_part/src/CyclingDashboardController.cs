@@ -102,13 +102,12 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
                 LineChart lineChart_ = shankTrajectoryChart_GO[(int)markerSet].GetComponentInChildren<LineChart>();
                 lineChart_.GetSerie(CUSTOM_BASELINE_SERIE_NAME).ClearData();
 
-                // Average throws on an empty list, so this handler needs at least one FixedUpdate
-                // sample from each shank first. The values are rounded to two decimals before they
-                // are stored.
-                float shankRollValue = smoothedRoll[0].Average();
-                float shankRollValue_2 = smoothedRoll[1].Average();
+                // Only the pressed shank's samples are averaged (Average throws on an empty list,
+                // and a shank without a sensor has none). The values are rounded to two decimals
+                // before they are stored.
                 if (markerSet == MarkerSet.RshankImuPos)
                 {
+                    float shankRollValue = smoothedRoll[0].Average();
                     customBaseLine.RightShank.TdcRoll = (float)Math.Round(shankRollValue, 2);
                     customBaseLine.RightShank.TdcPitch = cyclingAlgorithmHandler.GetCalibratedEuler(MarkerSet.RshankImuPos).y;
                     customBaseLine.RightShank.BdcRoll = (float)Math.Round(shankRollValue, 2);
@@ -122,6 +121,7 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
                 }
                 else
                 {
+                    float shankRollValue_2 = smoothedRoll[1].Average();
                     customBaseLine.LeftShank.TdcRoll = (float)Math.Round(shankRollValue_2, 2);
                     customBaseLine.LeftShank.TdcPitch = cyclingAlgorithmHandler.GetCalibratedEuler(MarkerSet.RshankImuPos).y;
                     customBaseLine.LeftShank.BdcRoll = (float)Math.Round(shankRollValue_2, 2);

@@ -91,8 +91,9 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
         subjectAccount_Text.text = LanguageManager.Instance.GetText("SubjectId") + ":";
         switchSubjectBtn_GO.GetComponent<Button>().onClick.AddListener(() =>
         {
-            // The handler is added on every button press and removed only after a successful
-            // login, so several presses without logging in attach it more than once.
+            // The handler is removed after a successful login; removing it before adding keeps it
+            // attached once however often the button is pressed.
+            subjectLoginPanel_GO.GetComponent<SubjectLoginPanelManager>().OnSubjectLogin -= OnSubjectLogin;
             subjectLoginPanel_GO.GetComponent<SubjectLoginPanelManager>().OnSubjectLogin += OnSubjectLogin;
             subjectLoginPanel_GO.SetActive(true);
         });
@@ -237,6 +238,12 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
 
         item.GetComponent<Button>().onClick.AddListener(() =>
         {
+            // As with a pull-to-refresh, no second load starts while one is running, so the
+            // session list never mixes two loads.
+            if (isLoadingData)
+            {
+                return;
+            }
             subjectList_GO.SetActive(false);
             sessionList_GO.SetActive(true);
             currentSubjectId = subjectSummaryResult.SubjectId;

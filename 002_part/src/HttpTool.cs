@@ -464,7 +464,7 @@ public static class HttpTool
             {"CustomBaseLine", customBaseLine},
             {"SensorType", sensorType.ToString()},
             {"SampleRate", sampleRate.ToString()},
-            {"ActivityStartTime", activityStartTime.ToString("yyyy-MM-dd HH:mm:ss")},
+            {"ActivityStartTime", activityStartTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)},
             {"BSN", bsn},
             {"MID", mid},
             {"MacAddress", macAddress}

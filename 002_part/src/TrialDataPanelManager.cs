@@ -427,27 +427,23 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         {
             singleTrialData_Transform.Find("PelvicStability").GetComponentInChildren<Text>().text = "- %";
         }
-        // If SwayAngle is null, the three pelvic angle cells are not touched and keep whatever the
-        // last shown trial wrote.
-        if (result.CyclingResult.SwayAngle != null)
+        // With no pelvic sway angle, the three pelvic angle cells show dashes.
+        if (result.CyclingResult.SwayAngle != null && result.CyclingResult.SwayAngle.Pelvic != null)
         {
-            if (result.CyclingResult.SwayAngle.Pelvic != null)
+            if (result.CyclingResult.SwayAngle.Pelvic.AverageAngle != null)
             {
-                if (result.CyclingResult.SwayAngle.Pelvic.AverageAngle != null)
-                {
-                    singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.AverageAngle + " °";
-                } else
-                {
-                    singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
-                }
-                singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MinAngle + " °";
-                singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MaxAngle + " °";
+                singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.AverageAngle + " °";
             } else
             {
                 singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
-                singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = "- °";
-                singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = "- °";
             }
+            singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MinAngle + " °";
+            singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MaxAngle + " °";
+        } else
+        {
+            singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
+            singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = "- °";
+            singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = "- °";
         }
         if (result.CyclingResult.Recommendation != null)
         {
@@ -953,11 +949,10 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         }
         for (int i = 0; i < results.Count; i++)
         {
-            if(results[i].CyclingResult.Trajectory != null)
+            if(results[i].CyclingResult.Trajectory != null && results[i].CyclingResult.Trajectory.RightShank != null && results[i].CyclingResult.Trajectory.RightShank.Count != 0 && results[i].CyclingResult.Trajectory.LeftShank != null && results[i].CyclingResult.Trajectory.LeftShank.Count != 0)
             {
-                // The redraw uses the mode that was just switched, and it passes the shank lists
-                // without the empty checks AddTrial makes. Any result with a Trajectory needs at
-                // least two points per leg here. Pelvic charts are not rebuilt; only the visible
+                // The redraw uses the mode that was just switched, and it skips the trials whose
+                // shank lists AddTrial skipped. Pelvic charts are not rebuilt; only the visible
                 // one changes.
                 AddShankTrajectory(results[i].CyclingResult.Trial, results[i].CyclingResult.Trajectory.RightShank, results[i].CyclingResult.Trajectory.LeftShank, results[i].CyclingResult.CustomBaseLine);
             }
