@@ -121,8 +121,9 @@ public class SingleSubjectManager : MonoBehaviour, LanguageInterface
 
     public void ShowSubjectLoginPage()
     {
-        // Subscribes on each show and unsubscribes on a successful login, so repeated attempts do
-        // not stack handlers.
+        // Subscribes on each show and unsubscribes on a successful login; removing it before adding
+        // keeps it attached once however often the page is shown.
+        subjectLoginPanel_GO.GetComponent<SubjectLoginPanelManager>().OnSubjectLogin -= OnSubjectLogin;
         subjectLoginPanel_GO.GetComponent<SubjectLoginPanelManager>().OnSubjectLogin += OnSubjectLogin;
         subjectLoginPanel_GO.SetActive(true);
     }

@@ -427,18 +427,26 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         {
             singleTrialData_Transform.Find("PelvicStability").GetComponentInChildren<Text>().text = "- %";
         }
-        // With no pelvic sway angle, the three pelvic angle cells show dashes.
-        if (result.CyclingResult.SwayAngle != null && result.CyclingResult.SwayAngle.Pelvic != null)
+        // With no sway angle or no pelvic one, the three pelvic angle cells show dashes.
+        if (result.CyclingResult.SwayAngle != null)
         {
-            if (result.CyclingResult.SwayAngle.Pelvic.AverageAngle != null)
+            if (result.CyclingResult.SwayAngle.Pelvic != null)
             {
-                singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.AverageAngle + " °";
+                if (result.CyclingResult.SwayAngle.Pelvic.AverageAngle != null)
+                {
+                    singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.AverageAngle + " °";
+                } else
+                {
+                    singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
+                }
+                singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MinAngle + " °";
+                singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MaxAngle + " °";
             } else
             {
                 singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
+                singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = "- °";
+                singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = "- °";
             }
-            singleTrialData_Transform.Find("PelvicMaxRightAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MinAngle + " °";
-            singleTrialData_Transform.Find("PelvicMaxLeftAngle").GetComponentInChildren<Text>().text = result.CyclingResult.SwayAngle.Pelvic.MaxAngle + " °";
         } else
         {
             singleTrialData_Transform.Find("PelvicAverageAngle").GetComponentInChildren<Text>().text = "- °";
