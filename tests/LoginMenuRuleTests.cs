@@ -47,11 +47,11 @@ public class LoginMenuRuleTests
     public void LanguageFilesHoldEveryKeyTheScriptsAskForAndLoadCrlfAndLineBreaks()
     {
         string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(root, "002_part")))
+        while (!Directory.Exists(Path.Combine(root, "Assets")))
         {
             root = Path.GetDirectoryName(root.TrimEnd('/'));
         }
-        string code = string.Concat(Directory.GetFiles(Path.Combine(root, "002_part/src"), "*.cs").Select(File.ReadAllText));
+        string code = string.Concat(Directory.GetFiles(Path.Combine(root, "Assets/Scripts"), "*.cs", SearchOption.AllDirectories).Select(File.ReadAllText));
         var keys = Regex.Matches(code, @"GetText\(""(\w+)""\)").Cast<Match>().Select(m => m.Groups[1].Value)
             .Concat(Regex.Matches(code, @"GetText\(SettingPanel\.(\w+)\.ToString\(\)\)").Cast<Match>().Select(m => m.Groups[1].Value))
             .Distinct().ToList();

@@ -1,5 +1,5 @@
 // Stand-in for the Xsens DOT PC SDK native library (cyvotiadot_pc_sdk): the array base classes of
-// 001_WelreLix's arrays. The derived array deletes the native array (it clears swigCMemOwn before
+// WelreLix's arrays. The derived array deletes the native array (it clears swigCMemOwn before
 // it calls the base), so a base only lets go of its pointer.
 namespace WelreLix
 {

@@ -1,5 +1,5 @@
 // Stand-in for the Xsens DOT PC SDK native library (cyvotiadot_pc_sdk): the enums of its bindings
-// that 001_WelreLix and the app name, with the values the stand-in gives out or takes.
+// that WelreLix and the app name, with the values the stand-in gives out or takes.
 namespace WelreLix
 {
 

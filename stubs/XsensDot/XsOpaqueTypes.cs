@@ -1,5 +1,5 @@
 // Stand-in for the Xsens DOT PC SDK native library (cyvotiadot_pc_sdk): bindings of the types that
-// 001_WelreLix only passes as pointers (elements of XsCanOutputConfigurationArray and
+// WelreLix only passes as pointers (elements of XsCanOutputConfigurationArray and
 // XsSyncSettingArray, and the double pointer of XsVector3.assign). Nothing here makes one.
 namespace WelreLix
 {
