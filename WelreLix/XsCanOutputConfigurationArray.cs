@@ -9,7 +9,7 @@ public class XsCanOutputConfigurationArray : XsCanOutputConfigurationArrayImpl {
   /// The base receives the upcast pointer while this class keeps the raw one, so both layers reach
   /// the same native object.
   /// </summary>
-  internal XsCanOutputConfigurationArray(nint cPtr, bool cMemoryOwn) : base(cyvotiadot_pc_sdkPINVOKE.XsCanOutputConfigurationArray_SWIGUpcast(cPtr), cMemoryOwn) {
+  internal XsCanOutputConfigurationArray(IntPtr cPtr, bool cMemoryOwn) : base(cyvotiadot_pc_sdkPINVOKE.XsCanOutputConfigurationArray_SWIGUpcast(cPtr), cMemoryOwn) {
     swigCPtr = new HandleRef(this, cPtr);
   }
 
