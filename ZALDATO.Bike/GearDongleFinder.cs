@@ -61,19 +61,19 @@ namespace ZALDATO.Bike
             // which is read later with GetValue.
             String[] keyValueNames = rk.GetValueNames();
 
-            List<string> SilaserPortList = new List<string>();
+            List<string> silabserValueNames = new List<string>();
             foreach (String s in keyValueNames)
             {
                 // Only value names beginning with "\Device\Silabser" are kept, and the match is
                 // case-sensitive, so serial ports from any other driver are left out.
                 if (s.StartsWith("\\Device\\Silabser"))
                 {
-                    SilaserPortList.Add(s);
+                    silabserValueNames.Add(s);
                 }
             }
 
             List<CP210xComPort> CP210xPortList = new List<CP210xComPort>();
-            foreach (String s in SilaserPortList)
+            foreach (String s in silabserValueNames)
             {
                 // portName is null when the registry value is not a string.
                 CP210xPortList.Add(
@@ -92,11 +92,11 @@ namespace ZALDATO.Bike
         {
             get
             {
-                List<CP210xComPort> SilaserPortList = GetCP210xComPortList();
+                List<CP210xComPort> cp210xPortList = GetCP210xComPortList();
 
                 // Returns the first port in registry enumeration order, or an empty string when
                 // none match.
-                foreach (CP210xComPort c in SilaserPortList)
+                foreach (CP210xComPort c in cp210xPortList)
                     return c.portName;
 
                 return String.Empty;
@@ -108,17 +108,15 @@ namespace ZALDATO.Bike
 
             get
             {
-                List<CP210xComPort> SilaserPortList = GetCP210xComPortList();
+                List<CP210xComPort> cp210xPortList = GetCP210xComPortList();
 
-                List<string> temp = new List<string>();
+                List<string> portNames = new List<string>();
 
-                int count = 0;
-                foreach (CP210xComPort c in SilaserPortList)
+                foreach (CP210xComPort c in cp210xPortList)
                 {
-                    temp.Add(c.portName);
-                    count++;
+                    portNames.Add(c.portName);
                 }
-                return temp;
+                return portNames;
             }
 
 
