@@ -36,7 +36,7 @@ namespace ZALDATO.Bike
     /// </summary>
     public abstract class InertialData
     {
-        #region Fileds
+        #region Fields
         const int dataLength = 3;
         short[] raws = new short[dataLength];
         short[] offsets = new short[dataLength];
@@ -54,7 +54,7 @@ namespace ZALDATO.Bike
                 // the third are ignored.
                 Buffer.BlockCopy(value, 0, raws, 0, raws.Length * 2);
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < dataLength; i++)
                 {
                     // Example: FullScale 2, raw 16384, offset 0 gives 32768 / 32767 ≈ 1.00003. The
                     // subtraction is done in int, so it cannot overflow.

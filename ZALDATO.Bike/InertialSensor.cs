@@ -72,7 +72,7 @@ namespace ZALDATO.Bike
                 int startPos = 0;
                 int DataLen = 0;
 
-                ReliableSerialPort serialPort = (ReliableSerialPort)sender;
+                ReliableSerialPort senderPort = (ReliableSerialPort)sender;
                 DataLen = e.Data.Length;
                 // Each chunk is parsed on its own, and chunks shorter than the 24 bytes that the
                 // parser reads of a frame are ignored. A frame must fit inside one chunk.
@@ -103,7 +103,7 @@ namespace ZALDATO.Bike
                         rawDataList.RemoveRange(0, startPos);
                         // The parser steps over non-prefix bytes one at a time, so bytes before AD
                         // DA are dropped there.
-                        DismantlingDataPacket(serialPort.PortName);
+                        DismantlingDataPacket(senderPort.PortName);
                     }
                 }
             }
@@ -117,7 +117,7 @@ namespace ZALDATO.Bike
                 int startPos = 0;
                 int DataLen = 0;
 
-                ReliableSerialPort serialPort = (ReliableSerialPort)sender;
+                ReliableSerialPort senderPort = (ReliableSerialPort)sender;
                 DataLen = e.Data.Length;
                 if (e.Data.Length > 23)
                 {
@@ -140,7 +140,7 @@ namespace ZALDATO.Bike
                         rawDataList2 = new List<byte>(e.Data);
 
                         rawDataList2.RemoveRange(0, startPos);
-                        DismantlingDataPacket2(serialPort.PortName);
+                        DismantlingDataPacket2(senderPort.PortName);
                     }
                 }
             }

@@ -25,9 +25,9 @@ namespace ZALDATO.Bike
     public class InertialSensorClosedEventArg : EventArgs
     {
         public bool IsClosed { get; private set; }
-        public InertialSensorClosedEventArg(bool status)
+        public InertialSensorClosedEventArg(bool isClosed)
         {
-            IsClosed = status;
+            IsClosed = isClosed;
         }
     }
 }
