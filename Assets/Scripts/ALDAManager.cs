@@ -174,7 +174,7 @@ public class ALDAManager : BaseSensorManager
         return Task.FromResult(false);
     }
 
-    public override Task<bool> StartRecord(string address, int second)
+    public override Task<bool> StartRecord(string address, int seconds)
     {
         return Task.FromResult(false);
     }

@@ -811,9 +811,9 @@ public class XSensAndroidCallback : AndroidJavaProxy
         dotFirmwareVersion?.Invoke(addr, s);
     }
 
-    public void onDotBatteryChanged(string addr, int batterStatus, int percent)
+    public void onDotBatteryChanged(string addr, int batteryStatus, int percent)
     {
-        dotBatteryChanged?.Invoke(addr, (BATTERY_STATUS)batterStatus, percent);
+        dotBatteryChanged?.Invoke(addr, (BATTERY_STATUS)batteryStatus, percent);
     }
 
     public void onDotPowerSavingTriggered(string addr)

@@ -61,7 +61,7 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
             {
                 // Home from the subject list leaves the scene; from the session list it goes back
                 // to the subject list.
-                SceneManager.LoadScene(2);
+                SceneManager.LoadScene((int)SceneIndex.SelectTesting);
             }
             else if (sessionList_GO.activeSelf)
             {

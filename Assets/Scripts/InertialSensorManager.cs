@@ -223,9 +223,9 @@ public class InertialSensorManager : SingletonWithMono<InertialSensorManager>
         return await sensorManagers[(int)currentSensorType].StartRecord(address);
     }
 
-    public async System.Threading.Tasks.Task<bool> StartRecord(string address, int second)
+    public async System.Threading.Tasks.Task<bool> StartRecord(string address, int seconds)
     {
-        return await sensorManagers[(int)currentSensorType].StartRecord(address, second);
+        return await sensorManagers[(int)currentSensorType].StartRecord(address, seconds);
     }
 
     public bool StopRecord(string address)

@@ -48,9 +48,9 @@ public class LanguageManager : SingletonWithMono<LanguageManager>
     {
         dictionary.Clear();
 
-        // The stored value is cast to the enum without a range check; the default 1 is English.
+        // The stored value is cast to the enum without a range check; the default is English.
         // The enum name picks the resource file, e.g. English loads LanguageDatas/English.
-        currentLanguage = (Language)PlayerPrefs.GetInt("SubtitleLanguage", 1);
+        currentLanguage = (Language)PlayerPrefs.GetInt("SubtitleLanguage", (int)Language.English);
 
         TextAsset textAsset = Resources.Load<TextAsset>("LanguageDatas/" + currentLanguage.ToString());
 
@@ -79,8 +79,8 @@ public class LanguageManager : SingletonWithMono<LanguageManager>
 
         // Inactive objects are included so that hidden panels show the new language when they
         // open.
-        var MonoBehaviours = Object.FindObjectsOfType<MonoBehaviour>(true).OfType<LanguageInterface>().ToList();
-        foreach (var item in MonoBehaviours)
+        var languageInterfaces = Object.FindObjectsOfType<MonoBehaviour>(true).OfType<LanguageInterface>().ToList();
+        foreach (var item in languageInterfaces)
         {
             item.UpdateLanguage();
         }

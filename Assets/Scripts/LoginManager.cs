@@ -120,9 +120,9 @@ public class LoginManager : MonoBehaviour, LanguageInterface
 
     private void GoNextScene()
     {
-        InertialSensorManager.Instance.SetSensorType((SensorType)PlayerPrefs.GetInt("SensorType", 1));
+        InertialSensorManager.Instance.SetSensorType((SensorType)PlayerPrefs.GetInt("SensorType", (int)SensorType.MovellaDot));
         InertialSensorManager.Instance.StartScanSensor();
-        SceneManager.LoadScene(2);
+        SceneManager.LoadScene((int)SceneIndex.SelectTesting);
     }
 
     public void UpdateLanguage()

@@ -83,9 +83,9 @@ public class MarkersetPairPanelManager : MonoBehaviour, LanguageInterface
         for (int i = 0; i < unBoundSensorItems_GO.Count; i++)
         {
             System.Numerics.Vector3 currentSensorAngles = InertialSensorManager.Instance.GetCurrentSensorEuler(unBoundSensorItems_GO[i].name);
-            System.Numerics.Vector3 currentSensorRawData = InertialSensorManager.Instance.GetCurrentSensorGyro(unBoundSensorItems_GO[i].name);
+            System.Numerics.Vector3 currentSensorGyro = InertialSensorManager.Instance.GetCurrentSensorGyro(unBoundSensorItems_GO[i].name);
             SensorController sensorController = unBoundSensorItems_GO[i].GetComponent<SensorController>();
-            if (Abs(currentSensorRawData.X) + Abs(currentSensorRawData.Y) + Abs(currentSensorRawData.Z) > 200)
+            if (Abs(currentSensorGyro.X) + Abs(currentSensorGyro.Y) + Abs(currentSensorGyro.Z) > 200)
             {
                 sensorController.SetColor(true);
             }
@@ -113,7 +113,7 @@ public class MarkersetPairPanelManager : MonoBehaviour, LanguageInterface
             {
                 InertialSensorManager.Instance.StopMeasurement(key);
             }
-            SceneManager.LoadScene(2);
+            SceneManager.LoadScene((int)SceneIndex.SelectTesting);
         });
         showSettingPanel_Btn.onClick.AddListener(() =>
         {
@@ -205,5 +205,5 @@ public class MarkersetPairPanelManager : MonoBehaviour, LanguageInterface
         LanguageManager.Instance.SetFont();
     }
 
-    public delegate void OnSave(object sender, Dictionary<string, DeviceInfo> sensor);
+    public delegate void OnSave(object sender, Dictionary<string, DeviceInfo> pairedSensors);
 }

@@ -400,7 +400,7 @@ public class MOTiManager : BaseSensorManager
     }
 
     // unsupported
-    public override System.Threading.Tasks.Task<bool> StartRecord(string address, int second)
+    public override System.Threading.Tasks.Task<bool> StartRecord(string address, int seconds)
     {
         return System.Threading.Tasks.Task.FromResult(false);
     }
@@ -552,9 +552,9 @@ public class MOTiScannerCallback : AndroidJavaProxy
     {
         // Devices from the previous batch are disposed and the list is cleared before it is handed
         // on again, so a receiver must not keep them after the next scan.
-        foreach (MOTiDevice motiDeivice in results)
+        foreach (MOTiDevice motiDevice in results)
         {
-            motiDeivice.Dispose();
+            motiDevice.Dispose();
         }
 
         results.Clear();
@@ -656,15 +656,15 @@ public class MOTiDeviceCallback : AndroidJavaProxy
         string address = new MOTiDevice(ajo).GetAddress();
 
         MOTiDevice result;
-        var existed = motiAry.FindIndex(m => m.GetAddress() == address);
-        if (existed == -1)
+        var existingIndex = motiAry.FindIndex(m => m.GetAddress() == address);
+        if (existingIndex == -1)
         {
             result = new MOTiDevice(ajo);
             motiAry.Add(result);
         }
         else
         {
-            result = motiAry[existed];
+            result = motiAry[existingIndex];
             result.UpdateAjo(ajo);
         }
 

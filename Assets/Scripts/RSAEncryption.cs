@@ -22,8 +22,7 @@ public class RSAEncryption
         // The key is reloaded on every call, so one instance can encrypt and decrypt in turn.
         rsa.FromXmlString(publicKey);
 
-        byte[] t = rsa.Encrypt(buffer, RSAEncryptionPadding.Pkcs1);
-        return t;
+        return rsa.Encrypt(buffer, RSAEncryptionPadding.Pkcs1);
     }
 
     public byte[] Decrypt(byte[] buffer)
@@ -31,7 +30,6 @@ public class RSAEncryption
         // Input must have been encrypted with the matching public key and PKCS#1 padding.
         rsa.FromXmlString(privateKey);
 
-        byte[] t = rsa.Decrypt(buffer, RSAEncryptionPadding.Pkcs1);
-        return t;
+        return rsa.Decrypt(buffer, RSAEncryptionPadding.Pkcs1);
     }
 }

@@ -60,8 +60,8 @@ public class SettingManager : MonoBehaviour, LanguageInterface
         {
             // Dropdown index is cast straight to the Language enum, so option order must match the
             // enum.
-            LanguageManager.Language l = (LanguageManager.Language)subtitlesLanguage_DD.value;
-            PlayerPrefs.SetInt("SubtitleLanguage", (int)l);
+            LanguageManager.Language language = (LanguageManager.Language)subtitlesLanguage_DD.value;
+            PlayerPrefs.SetInt("SubtitleLanguage", (int)language);
             SingletonWithMono<LanguageManager>.Instance.LoadLanguage();
         });
 

@@ -60,8 +60,8 @@ public class SingleSubjectManager : MonoBehaviour, LanguageInterface
             {
                 // Countdown of 3 seconds from the moment the subject was set to Calibrating; e.g.
                 // 1.2 s elapsed leaves 1.8.
-                double calibrationInterval = 3 - (now - subject.CalibrationStartTime).TotalSeconds;
-                if (calibrationInterval > 0) SetTimeCounter(calibrationInterval);
+                double remainingSeconds = 3 - (now - subject.CalibrationStartTime).TotalSeconds;
+                if (remainingSeconds > 0) SetTimeCounter(remainingSeconds);
                 else
                 {
                     // Holds the display at zero and stops counting once time runs out.
@@ -185,9 +185,9 @@ public class SingleSubjectManager : MonoBehaviour, LanguageInterface
             subject.ActivityId = "FW" + Guid.NewGuid().ToString();
 
             // Maps each sensor key to its device address for the algorithm.
-            var deviceNamesList = subject.Sensors.ToDictionary(k => k.Key, k => k.Value.Address);
+            var sensorAddresses = subject.Sensors.ToDictionary(k => k.Key, k => k.Value.Address);
 
-            SingletonWithMono<AlgorithmManager>.Instance.SetAlgorithm(Algorithm.Cycling, subject.ActivityId, deviceNamesList);
+            SingletonWithMono<AlgorithmManager>.Instance.SetAlgorithm(Algorithm.Cycling, subject.ActivityId, sensorAddresses);
 
             // Starts at a full 3 seconds before Next is pressed.
             SetTimeCounter(3);

@@ -225,7 +225,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             int index = i;
             // The chart index is copied into a local so that each handler keeps its own chart, not
             // the loop's final value.
-            shankTrajectoryChart_GO[i].GetComponentInChildren<LineChart>().onLegendClick = (l, legendIndex, legendName, show) =>
+            shankTrajectoryChart_GO[i].GetComponentInChildren<LineChart>().onLegendClick = (legend, legendIndex, legendName, show) =>
             {
                 // The baseline series is named after the legend entry plus the suffix. Clicking a
                 // trial's legend entry shows or hides its baseline with it. Trials without a
@@ -336,9 +336,9 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         // selection directly on the next line, exactly once.
         item.GetComponentInChildren<Toggle>().SetIsOnWithoutNotify(true);
         selectedTrial.Add(result.CyclingResult.Trial);
-        Transform transform = item.transform;
-        transform.Find("Trial").GetComponent<Text>().text = result.CyclingResult.Trial.ToString();
-        transform.Find("TrialName").GetComponent<Text>().text = result.CyclingResult.TrialName;
+        Transform itemTransform = item.transform;
+        itemTransform.Find("Trial").GetComponent<Text>().text = result.CyclingResult.Trial.ToString();
+        itemTransform.Find("TrialName").GetComponent<Text>().text = result.CyclingResult.TrialName;
     }
 
     private void ClearTrialListSidePanel()
@@ -368,7 +368,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         // Only the trial currently shown may rename itself. Earlier listeners, which captured
         // other results, are dropped first.
         trialName_IF.onEndEdit.RemoveAllListeners();
-        trialName_IF.onEndEdit.AddListener((a) =>
+        trialName_IF.onEndEdit.AddListener((text) =>
         {
             // The text is read when editing ends and passed by value, so later typing does not
             // change the request.
@@ -666,7 +666,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         // The series name is the localized "Trial" text plus the number, and the legend entries
         // use the same name. Two results with the same trial number would produce the same series
         // name.
-        string name = SingletonWithMono<LanguageManager>.Instance.GetText("Trial") + trial;
+        string serieName = SingletonWithMono<LanguageManager>.Instance.GetText("Trial") + trial;
         // Colours cycle every 10 trials: trial 1 uses colors[0], and trial 11 also uses colors[0].
         // Trial numbers must be at least 1, because C# % keeps the sign and a zero or negative
         // trial gives a negative index.
@@ -677,7 +677,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         {
             LineChart chart = shankTrajectoryChart_GO[i].GetComponentInChildren<LineChart>();
 
-            Line serie = chart.AddSerie<Line>(name);
+            Line serie = chart.AddSerie<Line>(serieName);
             Legend legend = chart.GetChartComponent<Legend>();
 
             List<TrajectoryPoints> trajectory;
@@ -697,7 +697,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                 // (TDC) and -180 at j=225 (BDC), so values stay within the position axis range of
                 // -200 to 20.
                 double y = currentTrajectoryMode == TrajectoryMode.Angle ? trajectory[j].Y : (Math.Cos((j - 45) * Math.PI / 180) + 1) * 90 - 180;
-                SerieData data = chart.AddData(name, trajectory[j].X, y);
+                SerieData data = chart.AddData(serieName, trajectory[j].X, y);
                 // TDC_ANGLE (45) and BDC_ANGLE (225) are both odd, so the step-2 loop lands on
                 // them. An even value would never get a marker.
                 if(j == TDC_ANGLE || j == BDC_ANGLE)
@@ -716,7 +716,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             // Appends index 1 again after the last point so the plotted loop closes back on its
             // start.
             double lastY = currentTrajectoryMode == TrajectoryMode.Angle ? trajectory[1].Y : (Math.Cos((1 - 45) * Math.PI / 180) + 1) * 90 - 180;
-            SerieData lastData = chart.AddData(name, trajectory[1].X, lastY);
+            chart.AddData(serieName, trajectory[1].X, lastY);
             serie.symbol.type = SymbolType.EmptyArrow;
             serie.symbol.size = 7;
             // Symbol indices count plotted points, not degrees. Point k holds index 2k+1, so
@@ -727,7 +727,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             serie.lineStyle.color = color;
             serie.animation.enable = false;
             serie.symbol.show = true;
-            legend.data.Add(name);
+            legend.data.Add(serieName);
             legend.colors.Add(color);
             legend.show = true;
             if (i == 0)
@@ -737,8 +737,8 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                     // The suffix must match the one InitUI looks up when a legend entry is
                     // clicked. The trial's baseline series is found by its series name plus this
                     // suffix.
-                    string name2 = name + CUSTOM_BASELINE_SERIE_NAME;
-                    Line lineRight = chart.AddSerie<Line>(name2);
+                    string baselineSerieName = serieName + CUSTOM_BASELINE_SERIE_NAME;
+                    Line lineRight = chart.AddSerie<Line>(baselineSerieName);
                     lineRight.symbol.show = false;
                     lineRight.clip = true;
                     lineRight.lineStyle.type = LineStyle.Type.Dashed;
@@ -750,20 +750,20 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                         // spans the full y range.
                         double x = (double)customBaseLine.RightShank.BdcRoll;
                         double x2 = (double)customBaseLine.RightShank.BdcRoll;
-                        chart.AddData(name2, x, SHANK_CHART_POSITION_MAX_Y);
-                        chart.AddData(name2, x2, SHANK_CHART_POSITION_MIN_Y);
+                        chart.AddData(baselineSerieName, x, SHANK_CHART_POSITION_MAX_Y);
+                        chart.AddData(baselineSerieName, x2, SHANK_CHART_POSITION_MIN_Y);
                     } else
                     {
                         // Angle-mode baseline: the straight line through (TdcPitch, TdcRoll) and
-                        // (BdcPitch, BdcRoll), evaluated at pitch 60 and -20 to get the roll x at
-                        // the top and bottom of the axis. The literals 60 and -20 must stay equal
-                        // to SHANK_CHART_ANGLE_MAX_Y and _MIN_Y. BdcPitch must differ from
-                        // TdcPitch. Example: TDC (pitch 40, roll 2) and BDC (pitch 0, roll 6) give
-                        // x = 2+(20)(4)/(-40) = 0 at 60, and x = 2+(-60)(4)/(-40) = 8 at -20.
-                        double x = (double)customBaseLine.RightShank.TdcRoll + (60 - (double)customBaseLine.RightShank.TdcPitch) * ((double)customBaseLine.RightShank.BdcRoll - (double)customBaseLine.RightShank.TdcRoll) / ((double)customBaseLine.RightShank.BdcPitch - (double)customBaseLine.RightShank.TdcPitch);
-                        double x2 = (double)customBaseLine.RightShank.TdcRoll + (-20 - (double)customBaseLine.RightShank.TdcPitch) * ((double)customBaseLine.RightShank.BdcRoll - (double)customBaseLine.RightShank.TdcRoll) / ((double)customBaseLine.RightShank.BdcPitch - (double)customBaseLine.RightShank.TdcPitch);
-                        chart.AddData(name2, x, SHANK_CHART_ANGLE_MAX_Y);
-                        chart.AddData(name2, x2, SHANK_CHART_ANGLE_MIN_Y);
+                        // (BdcPitch, BdcRoll), evaluated at the angle axis limits SHANK_CHART_ANGLE_MAX_Y
+                        // and _MIN_Y (60 and -20) to get the roll x at the top and bottom of the axis.
+                        // BdcPitch must differ from TdcPitch. Example: TDC (pitch 40, roll 2) and BDC
+                        // (pitch 0, roll 6) give x = 2+(20)(4)/(-40) = 0 at 60, and x = 2+(-60)(4)/(-40)
+                        // = 8 at -20.
+                        double x = (double)customBaseLine.RightShank.TdcRoll + (SHANK_CHART_ANGLE_MAX_Y - (double)customBaseLine.RightShank.TdcPitch) * ((double)customBaseLine.RightShank.BdcRoll - (double)customBaseLine.RightShank.TdcRoll) / ((double)customBaseLine.RightShank.BdcPitch - (double)customBaseLine.RightShank.TdcPitch);
+                        double x2 = (double)customBaseLine.RightShank.TdcRoll + (SHANK_CHART_ANGLE_MIN_Y - (double)customBaseLine.RightShank.TdcPitch) * ((double)customBaseLine.RightShank.BdcRoll - (double)customBaseLine.RightShank.TdcRoll) / ((double)customBaseLine.RightShank.BdcPitch - (double)customBaseLine.RightShank.TdcPitch);
+                        chart.AddData(baselineSerieName, x, SHANK_CHART_ANGLE_MAX_Y);
+                        chart.AddData(baselineSerieName, x2, SHANK_CHART_ANGLE_MIN_Y);
                     }
                     // The baseline series gets a transparent legend colour and no legend.data
                     // entry, so it shows no legend item of its own. It is shown and hidden through
@@ -776,8 +776,8 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             {
                 if (customBaseLine.HasPoint(customBaseLine.LeftShank))
                 {
-                    string name2 = name + CUSTOM_BASELINE_SERIE_NAME;
-                    Line lineLeft = chart.AddSerie<Line>(name2);
+                    string baselineSerieName = serieName + CUSTOM_BASELINE_SERIE_NAME;
+                    Line lineLeft = chart.AddSerie<Line>(baselineSerieName);
                     lineLeft.symbol.show = false;
                     lineLeft.clip = true;
                     lineLeft.lineStyle.type = LineStyle.Type.Dashed;
@@ -787,16 +787,16 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                     {
                         double x = (double)customBaseLine.LeftShank.BdcRoll;
                         double x2 = (double)customBaseLine.LeftShank.BdcRoll;
-                        chart.AddData(name2, x, SHANK_CHART_POSITION_MAX_Y);
-                        chart.AddData(name2, x2, SHANK_CHART_POSITION_MIN_Y);
+                        chart.AddData(baselineSerieName, x, SHANK_CHART_POSITION_MAX_Y);
+                        chart.AddData(baselineSerieName, x2, SHANK_CHART_POSITION_MIN_Y);
                     } else
                     {
                         // Same interpolation as the right-leg baseline, using the left shank
-                        // values. The literals 60 and -20 must match the angle axis limits.
-                        double x = (double)customBaseLine.LeftShank.TdcRoll + (60 - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
-                        double x2 = (double)customBaseLine.LeftShank.TdcRoll + (-20 - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
-                        chart.AddData(name2, x, SHANK_CHART_ANGLE_MAX_Y);
-                        chart.AddData(name2, x2, SHANK_CHART_ANGLE_MIN_Y);
+                        // values.
+                        double x = (double)customBaseLine.LeftShank.TdcRoll + (SHANK_CHART_ANGLE_MAX_Y - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
+                        double x2 = (double)customBaseLine.LeftShank.TdcRoll + (SHANK_CHART_ANGLE_MIN_Y - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
+                        chart.AddData(baselineSerieName, x, SHANK_CHART_ANGLE_MAX_Y);
+                        chart.AddData(baselineSerieName, x2, SHANK_CHART_ANGLE_MIN_Y);
                     }
                     legend.colors.Add(TRANSPARENT_BLACK);
                 }
@@ -810,12 +810,12 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
     /// </summary>
     private void AddPelvicTrajectory(int trial, List<TrajectoryPoints> trajectory)
     {
-        string name = SingletonWithMono<LanguageManager>.Instance.GetText("Trial") + trial;
+        string serieName = SingletonWithMono<LanguageManager>.Instance.GetText("Trial") + trial;
         Color color = colors[(trial - 1) % 10];
         {
             LineChart chart = pelvicAngleTrajectoryChart_GO.GetComponentInChildren<LineChart>();
 
-            Line serie = chart.AddSerie<Line>(name);
+            Line serie = chart.AddSerie<Line>(serieName);
             Legend legend = chart.GetChartComponent<Legend>();
             YAxis yAxis = chart.GetChartComponent<YAxis>();
 
@@ -823,7 +823,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             {
                 // The pelvic angle is drawn with Y negated. Every axis bound below is computed on
                 // the same negated value so the two stay consistent.
-                SerieData data = chart.AddData(name, trajectory[j].X, trajectory[j].Y * (-1));
+                SerieData data = chart.AddData(serieName, trajectory[j].X, trajectory[j].Y * (-1));
                 if (j == TDC_ANGLE || j == BDC_ANGLE)
                 {
                     SymbolStyle symbolStyle = data.EnsureComponent<SerieSymbol>();
@@ -837,7 +837,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                     symbolStyle.size = 10;
                 }
             }
-            SerieData lastData = chart.AddData(name, trajectory[1].X, trajectory[1].Y * (-1));
+            chart.AddData(serieName, trajectory[1].X, trajectory[1].Y * (-1));
 
             // More than 2 series means the kept placeholder, at least one earlier trial, and this
             // one. In that case the axis only widens to fit the new trial. The first trial sets
@@ -858,14 +858,14 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             serie.symbol.show = false;
             serie.lineStyle.color = color;
             serie.animation.enable = false;
-            legend.data.Add(name);
+            legend.data.Add(serieName);
             legend.colors.Add(color);
             legend.show = true;
         }
         {
             PolarChart chart = pelvicPositionTrajectoryChart_GO.GetComponentInChildren<PolarChart>();
 
-            Line serie = chart.AddSerie<Line>(name);
+            Line serie = chart.AddSerie<Line>(serieName);
             Legend legend = chart.GetChartComponent<Legend>();
             // The X extremes are doubled and used as negative polar angles. This gives four
             // points, the second pair being the first rotated by 180, plus a repeat of the first
@@ -873,16 +873,16 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
             // 10 and minRight -6, so the angles are -10, 6, -186, -190, -10.
             double maxRight = trajectory.Max(p => p.X) * 2;
             double minRight = trajectory.Min(p => p.X) * 2;
-            chart.AddData(name, 2.5, -maxRight);
-            chart.AddData(name, 2.5, -minRight);
-            chart.AddData(name, 2.5, -minRight - 180);
-            chart.AddData(name, 2.5, -maxRight - 180);
-            chart.AddData(name, 2.5, -maxRight);
+            chart.AddData(serieName, 2.5, -maxRight);
+            chart.AddData(serieName, 2.5, -minRight);
+            chart.AddData(serieName, 2.5, -minRight - 180);
+            chart.AddData(serieName, 2.5, -maxRight - 180);
+            chart.AddData(serieName, 2.5, -maxRight);
             serie.coordSystem = "PolarCoord";
             serie.symbol.show = false;
             serie.lineStyle.color = color;
             serie.animation.enable = false;
-            legend.data.Add(name);
+            legend.data.Add(serieName);
             legend.colors.Add(color);
             legend.show = true;
             // The pelvis image turns to the midpoint of the doubled extremes. With the numbers
@@ -939,7 +939,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
         // The legend colour list restarts with one transparent entry for the kept series 0. Each
         // series added later appends its own colour, so colour index i keeps matching series index
         // i. A dashed baseline series appends a transparent colour for the same reason.
-        legend.colors.Add(new Color(0f, 0f, 0f, 0f));
+        legend.colors.Add(TRANSPARENT_BLACK);
         legend.show = false;
     }
 

@@ -83,18 +83,17 @@ public class UIBodyManager : MonoBehaviour
         {
             if(!boundedBodyPosition.ContainsValue(BodyPos.RightShank))
             {
-                // Indices 8, 9 and 5 must be the array slots for these enum values.
-                uiController.SetRT(bodyPositionRTs[8], BodyPos.RightShank);
+                uiController.SetRT(bodyPositionRTs[(int)BodyPos.RightShank], BodyPos.RightShank);
                 boundedBodyPosition.Add(uiController.address, BodyPos.RightShank);
             }
             else if(!boundedBodyPosition.ContainsValue(BodyPos.LeftShank))
             {
-                uiController.SetRT(bodyPositionRTs[9], BodyPos.LeftShank);
+                uiController.SetRT(bodyPositionRTs[(int)BodyPos.LeftShank], BodyPos.LeftShank);
                 boundedBodyPosition.Add(uiController.address, BodyPos.LeftShank);
             }
             else if(!boundedBodyPosition.ContainsValue(BodyPos.Pelvic))
             {
-                uiController.SetRT(bodyPositionRTs[5], BodyPos.Pelvic);
+                uiController.SetRT(bodyPositionRTs[(int)BodyPos.Pelvic], BodyPos.Pelvic);
                 boundedBodyPosition.Add(uiController.address, BodyPos.Pelvic);
             }
             

@@ -54,5 +54,5 @@ public class VirtualKeyboardManager
     extern static IntPtr FindWindow(string className, string appName);
 
     [DllImport("user32", EntryPoint = "PostMessage")]
-    extern static bool PostMessage(IntPtr hWnd, uint msg, int wParam, int IParam);
+    extern static bool PostMessage(IntPtr hWnd, uint msg, int wParam, int lParam);
 }

@@ -301,7 +301,7 @@ public class WindowsXsDotManager : BaseSensorManager
         return Task.FromResult(recordingStarted);
     }
 
-    public override Task<bool> StartRecord(string address, int second)
+    public override Task<bool> StartRecord(string address, int seconds)
     {
         if (!connectedSensors.ContainsKey(address))
         {
@@ -313,7 +313,7 @@ public class WindowsXsDotManager : BaseSensorManager
         connectedXsDotDevices[address].setOnboardFilterProfile(new XsString(FILTERPROFILE));
 
         // Timed variant. The device ends the recording itself after the given number of seconds.
-        var recordingStarted = connectedXsDotDevices[address].startTimedRecording(second);
+        var recordingStarted = connectedXsDotDevices[address].startTimedRecording(seconds);
         Debug.Log(tagName + " Device " + address + " StartRecord " + recordingStarted);
         Debug.Log(tagName + " Device " + address + " State: " + connectedXsDotDevices[address].deviceState());
         return Task.FromResult(recordingStarted);
@@ -724,11 +724,11 @@ public class WindowsXsDotManager : BaseSensorManager
             // larger one.
             if (GetHardwareVersion(address) == "1.0.0")
             {
-                totalFlashSize = (double)0x1000000;
+                totalFlashSize = 0x1000000;
             }
             else
             {
-                totalFlashSize = (double)0x4000000;
+                totalFlashSize = 0x4000000;
             }
 
             // The division is done in double, then truncated. For example, with a total of
@@ -874,7 +874,7 @@ public class WindowsXsDotManager : BaseSensorManager
         }
 
         string address = connectedSensors[xsDotDevice.bluetoothAddress().toString()].Address;
-        UInt32 duration = xsDataPacket.sampleTimeFine();
+        UInt32 sampleTimeFine = xsDataPacket.sampleTimeFine();
         XsVector accData = xsDataPacket.calibratedAcceleration();
         XsVector gyroData = xsDataPacket.calibratedGyroscopeData();
         XsQuaternion orientation = xsDataPacket.orientationQuaternion();
@@ -886,7 +886,7 @@ public class WindowsXsDotManager : BaseSensorManager
         // becomes (20, -120, 10). X is not negated here, unlike in the live path.
         Vector3 mappedEuler = new Vector3(euler.Y, euler.Z * -1 - 90f, euler.X);
 
-        OnRecordUpdate?.Invoke(this, new InertialDataUpdateEventArgs(address, duration, accelerometer, gyroscope, mappedEuler, quaternion));
+        OnRecordUpdate?.Invoke(this, new InertialDataUpdateEventArgs(address, sampleTimeFine, accelerometer, gyroscope, mappedEuler, quaternion));
     }
 
     //USB
@@ -902,7 +902,7 @@ public class WindowsXsDotManager : BaseSensorManager
         // The event reports the device's Bluetooth address, so listeners see the same key for USB
         // and Bluetooth.
         string address = connectedUsbSensors.Values.FirstOrDefault(sensor => sensor.SerialPort == xsDotUsbDevice.portName().toString()).Address;
-        UInt32 duration = xsDataPacket.sampleTimeFine();
+        UInt32 sampleTimeFine = xsDataPacket.sampleTimeFine();
         XsVector accData = xsDataPacket.calibratedAcceleration();
         XsVector gyroData = xsDataPacket.calibratedGyroscopeData();
         XsQuaternion orientation = xsDataPacket.orientationQuaternion();
@@ -912,7 +912,7 @@ public class WindowsXsDotManager : BaseSensorManager
         Vector3 euler = Utilities.QuaternionToEulerAngles(quaternion, RotationOrder.ZXY);
         Vector3 mappedEuler = new Vector3(euler.Y, euler.Z * -1 - 90f, euler.X);
 
-        OnRecordUpdate?.Invoke(this, new InertialDataUpdateEventArgs(address, duration, accelerometer, gyroscope, mappedEuler, quaternion));
+        OnRecordUpdate?.Invoke(this, new InertialDataUpdateEventArgs(address, sampleTimeFine, accelerometer, gyroscope, mappedEuler, quaternion));
     }
 
     //BLE

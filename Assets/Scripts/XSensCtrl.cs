@@ -139,7 +139,7 @@ public class XSensCtrl : MonoBehaviour
         UpdateStatus(ds);
     }
 
-    private void DotBatteryChanged(string addr, BATTERY_STATUS batterStatus, int percent)
+    private void DotBatteryChanged(string addr, BATTERY_STATUS batteryStatus, int percent)
     {
         Debug.Log($"{addr} - {percent}");
 
@@ -163,8 +163,7 @@ public class XSensCtrl : MonoBehaviour
 
         // Each sample arrives as JSON and is parsed into a new RealtimeData per callback. Field
         // names in the JSON must match RealtimeData's field names for JsonUtility to fill them.
-        RealtimeData rd = JsonUtility.FromJson<RealtimeData>(data);
-        ds.realtimeData = rd;
+        ds.realtimeData = JsonUtility.FromJson<RealtimeData>(data);
         UpdateRealtimeData(ds);
     }
 
@@ -208,7 +207,7 @@ public class XSensCtrl : MonoBehaviour
     /// connect, 4 sync, 5 measure, 6 record, 7 erase, 8 blink, and 9 to 17 firmware update and info
     /// actions.
     /// </summary>
-    public void ScannedSensor(string addr, string name)
+    public void ScannedSensor(string addr, string deviceName)
     {
 
         if (!IsAddrExists(addr))
@@ -217,7 +216,7 @@ public class XSensCtrl : MonoBehaviour
             ds.panel = Instantiate(sensorFeaturePanelPrefab, root);
             ds.panel.name = addr;
             ds.addr = addr;
-            ds.panel.transform.GetChild(0).GetComponent<Text>().text = name;
+            ds.panel.transform.GetChild(0).GetComponent<Text>().text = deviceName;
 
             // Each lambda captures its own ds, so each panel acts only on its own sensor.
             ds.panel.transform.GetChild(3).GetComponent<Toggle>().onValueChanged.AddListener((isOn) =>
@@ -311,7 +310,7 @@ public class XSensCtrl : MonoBehaviour
 
             ds.panel.transform.GetChild(13).GetComponent<Button>().onClick.AddListener(() =>
             {
-                XSensSdkMgr.setFilterProfile(ds.addr, 1);
+                XSensSdkMgr.setFilterProfile(ds.addr, (int)XsUtility.FilterProfile.Dynamic);
                 XSensSdkMgr.showMsg(XSensSdkMgr.getProductId(ds.addr));
             });
 
@@ -383,8 +382,8 @@ public class XSensCtrl : MonoBehaviour
         }
         // The first dictionary entry becomes root. Dictionary order is not guaranteed, so which
         // sensor is root may vary.
-        var root = scannedDevices.FirstOrDefault();
-        XSensSdkMgr.setRootDevice(root.Value.addr, true);
+        var rootDevice = scannedDevices.FirstOrDefault();
+        XSensSdkMgr.setRootDevice(rootDevice.Value.addr, true);
 
         // This blocks the main thread for 300 ms between setting the root and starting the sync.
         Thread.Sleep(300);
