@@ -145,9 +145,9 @@ public class ALDAManager : BaseSensorManager
     {
         // ToList takes a copy because DisconnectSensor removes entries from the dictionary being
         // looped over.
-        foreach (var IMUSensor in connectedALDA.ToList())
+        foreach (var entry in connectedALDA.ToList())
         {
-            DisconnectSensor(IMUSensor.Key);
+            DisconnectSensor(entry.Key);
         }
     }
 
@@ -276,14 +276,14 @@ public class ALDAManager : BaseSensorManager
 
         // The timestamp is passed as 0 and the quaternion as null. Only acceleration, rotation
         // rate and Euler angles are supplied.
-        InertialDataUpdateEventArgs e1 = new InertialDataUpdateEventArgs(e.mportName, 0,
+        InertialDataUpdateEventArgs realtimeData = new InertialDataUpdateEventArgs(e.mportName, 0,
             new System.Numerics.Vector3((float)e.a.Ax, (float)e.a.Ay, (float)e.a.Az),
             new System.Numerics.Vector3((float)e.w.Wx, (float)e.w.Wy, (float)e.w.Wz),
             new System.Numerics.Vector3((float)e.r.Roll, (float)e.r.Pitch, (float)e.r.Yaw),
             null
         );
 
-        OnRealtimeUpdate.Invoke(this, e1);
+        OnRealtimeUpdate.Invoke(this, realtimeData);
     }
 
     private void GetScannedSensor(int scan)

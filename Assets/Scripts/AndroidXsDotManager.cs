@@ -21,8 +21,8 @@ using RECORDING_ID = XSenseDotSdk.RECORDING_ID;
 public class AndroidXsDotManager : BaseSensorManager
 {
     private readonly static string tagName = "[AndroidDotManager]";
-    private readonly static ushort OUTPUTRATE_REALTIME = (ushort)60;
-    private readonly static ushort OUTPUTRATE_RECORDING = (ushort)120;
+    private readonly static ushort OUTPUTRATE_REALTIME = 60;
+    private readonly static ushort OUTPUTRATE_RECORDING = 120;
     private readonly static AndroidXsPayloadMode XSPAYLOADMODE = AndroidXsPayloadMode.CustomMode5;
     private readonly static XsUtility.FilterProfile FILTERPROFILE = XsUtility.FilterProfile.General;
 
@@ -611,7 +611,7 @@ public class AndroidXsDotManager : BaseSensorManager
             if (addr == address)
             {
                 xSensCB.dotRequestFlashInfoDone -= dotRequestFlashInfoDone;
-                int availableFlashSpacePercentage = (int)(((float)(totalFlashSpace - usedFlashSpace) / (float)totalFlashSpace) * 100F);
+                int availableFlashSpacePercentage = (int)(((float)(totalFlashSpace - usedFlashSpace) / totalFlashSpace) * 100F);
                 tcs.SetResult(availableFlashSpacePercentage);
             }
         };
@@ -806,9 +806,9 @@ public class XSensAndroidCallback : AndroidJavaProxy
         dotTagChanged?.Invoke(addr, tag);
     }
 
-    public void onDotFirmwareVersionRead(string addr, string s)
+    public void onDotFirmwareVersionRead(string addr, string firmwareVersion)
     {
-        dotFirmwareVersion?.Invoke(addr, s);
+        dotFirmwareVersion?.Invoke(addr, firmwareVersion);
     }
 
     public void onDotBatteryChanged(string addr, int batteryStatus, int percent)

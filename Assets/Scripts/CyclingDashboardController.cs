@@ -99,15 +99,15 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
             MarkerSet markerSet = (MarkerSet)i;
             customBaseLineBtn_GO[i].GetComponent<Button>().onClick.AddListener(() =>
             {
-                LineChart lineChart_ = shankTrajectoryChart_GO[(int)markerSet].GetComponentInChildren<LineChart>();
-                lineChart_.GetSerie(CUSTOM_BASELINE_SERIE_NAME).ClearData();
+                LineChart lineChart = shankTrajectoryChart_GO[(int)markerSet].GetComponentInChildren<LineChart>();
+                lineChart.GetSerie(CUSTOM_BASELINE_SERIE_NAME).ClearData();
 
                 // Only the pressed shank's samples are averaged (Average throws on an empty list,
                 // and a shank without a sensor has none). The values are rounded to two decimals
                 // before they are stored.
                 if (markerSet == MarkerSet.RshankImuPos)
                 {
-                    float shankRollValue = smoothedRoll[0].Average();
+                    float shankRollValue = smoothedRoll[(int)MarkerSet.RshankImuPos].Average();
                     customBaseLine.RightShank.TdcRoll = (float)Math.Round(shankRollValue, 2);
                     customBaseLine.RightShank.TdcPitch = cyclingAlgorithmHandler.GetCalibratedEuler(MarkerSet.RshankImuPos).y;
                     customBaseLine.RightShank.BdcRoll = (float)Math.Round(shankRollValue, 2);
@@ -116,19 +116,19 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
                     // Draws the baseline as a vertical line at x = -roll, from y 20 down to -200.
                     // That span covers the whole folded pitch range that Reposition returns, from
                     // -180 to 0.
-                    lineChart_.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.RightShank.BdcRoll.Value * -1, 20 });
-                    lineChart_.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.RightShank.BdcRoll.Value * -1, -200 });
+                    lineChart.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.RightShank.BdcRoll.Value * -1, 20 });
+                    lineChart.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.RightShank.BdcRoll.Value * -1, -200 });
                 }
                 else
                 {
-                    float shankRollValue_2 = smoothedRoll[1].Average();
-                    customBaseLine.LeftShank.TdcRoll = (float)Math.Round(shankRollValue_2, 2);
+                    float shankRollValue = smoothedRoll[(int)MarkerSet.LshankImuPos].Average();
+                    customBaseLine.LeftShank.TdcRoll = (float)Math.Round(shankRollValue, 2);
                     customBaseLine.LeftShank.TdcPitch = cyclingAlgorithmHandler.GetCalibratedEuler(MarkerSet.RshankImuPos).y;
-                    customBaseLine.LeftShank.BdcRoll = (float)Math.Round(shankRollValue_2, 2);
+                    customBaseLine.LeftShank.BdcRoll = (float)Math.Round(shankRollValue, 2);
                     customBaseLine.LeftShank.BdcPitch = cyclingAlgorithmHandler.GetCalibratedEuler(MarkerSet.LshankImuPos).y;
 
-                    lineChart_.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.LeftShank.BdcRoll.Value * -1, 20 });
-                    lineChart_.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.LeftShank.BdcRoll.Value * -1, -200 });
+                    lineChart.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.LeftShank.BdcRoll.Value * -1, 20 });
+                    lineChart.AddData(CUSTOM_BASELINE_SERIE_NAME, new List<double> { customBaseLine.LeftShank.BdcRoll.Value * -1, -200 });
                 }
                 // The handler receives the same customBaseLine instance each time, so later
                 // captures keep changing the object it already holds.
@@ -273,14 +273,14 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
                 {
                     // Shank sway averages are negated for display and the pelvis average is shown
                     // as it is. The side-panel row index follows the MarkerSet value.
-                    double previousShankDataValue = markerSet == MarkerSet.RshankImuPos || markerSet == MarkerSet.LshankImuPos ? cyclingAlgorithmHandler.GetAverageSwayAngle(markerSet) * -1 : cyclingAlgorithmHandler.GetAverageSwayAngle(markerSet);
-                    sidePanelRow1Values_Text[(int)markerSet].text = Math.Round(previousShankDataValue, 2).ToString() + " °";
+                    double averageSwayAngle = markerSet == MarkerSet.RshankImuPos || markerSet == MarkerSet.LshankImuPos ? cyclingAlgorithmHandler.GetAverageSwayAngle(markerSet) * -1 : cyclingAlgorithmHandler.GetAverageSwayAngle(markerSet);
+                    sidePanelRow1Values_Text[(int)markerSet].text = Math.Round(averageSwayAngle, 2).ToString() + " °";
 
-                    double[] maxShankAngle = markerSet == MarkerSet.PelvisImuPos ? cyclingAlgorithmHandler.GetPelvicMaxSwayAngle() : markerSet == MarkerSet.RshankImuPos ? cyclingAlgorithmHandler.GetShankMaxSwayAngle(Side.Right) : cyclingAlgorithmHandler.GetShankMaxSwayAngle(Side.Left);
+                    double[] maxSwayAngles = markerSet == MarkerSet.PelvisImuPos ? cyclingAlgorithmHandler.GetPelvicMaxSwayAngle() : markerSet == MarkerSet.RshankImuPos ? cyclingAlgorithmHandler.GetShankMaxSwayAngle(Side.Right) : cyclingAlgorithmHandler.GetShankMaxSwayAngle(Side.Left);
                     // Both extreme values are rounded and then negated for display, whichever
                     // segment they come from.
-                    sidePanelRow2Values_Text[(int)markerSet].text = (Math.Round(maxShankAngle[0], 2) * -1) + " °";
-                    sidePanelRow3Values_Text[(int)markerSet].text = (Math.Round(maxShankAngle[1], 2) * -1) + " °";
+                    sidePanelRow2Values_Text[(int)markerSet].text = (Math.Round(maxSwayAngles[0], 2) * -1) + " °";
+                    sidePanelRow3Values_Text[(int)markerSet].text = (Math.Round(maxSwayAngles[1], 2) * -1) + " °";
                 }
                 else
                 {
@@ -379,31 +379,31 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
 
     private void SetShankTrajectory(MarkerSet markerSet)
     {
-        LineChart lineChart_;
+        LineChart lineChart;
         if (markerSet == MarkerSet.RshankImuPos)
         {
-            lineChart_ = shankTrajectoryChart_GO[0].GetComponentInChildren<LineChart>();
+            lineChart = shankTrajectoryChart_GO[(int)MarkerSet.RshankImuPos].GetComponentInChildren<LineChart>();
         }
         else
         {
-            lineChart_ = shankTrajectoryChart_GO[1].GetComponentInChildren<LineChart>();
+            lineChart = shankTrajectoryChart_GO[(int)MarkerSet.LshankImuPos].GetComponentInChildren<LineChart>();
         }
-        Serie serie = lineChart_.GetSerie(TRIAL_SERIE_NAME);
+        Serie serie = lineChart.GetSerie(TRIAL_SERIE_NAME);
         // The roll average, negated, is used as the x value. This matches the negated roll used
         // for the custom baseline line.
-        double pitch = smoothedRoll[(int)markerSet].Average() * -1;
-        double roll = smoothedPitch[(int)markerSet].Average();
+        double roll = smoothedRoll[(int)markerSet].Average() * -1;
+        double pitch = smoothedPitch[(int)markerSet].Average();
         if (serie.data.Count > 0)
         {
             SerieData sd = serie.GetSerieData(serie.data.Count - 1);
             // As in the pelvic chart, a repeated point gets a 0.0001 nudge on y so consecutive
             // points always differ.
-            if (pitch == sd.GetData(0) && roll == sd.GetData(1))
+            if (roll == sd.GetData(0) && pitch == sd.GetData(1))
             {
-                roll += 0.0001;
+                pitch += 0.0001;
             }
         }
-        serie.AddXYData(pitch, roll);
+        serie.AddXYData(roll, pitch);
     }
 
     #region ----------Button----------
@@ -456,9 +456,9 @@ public class CyclingDashboardController : MonoBehaviour, LanguageInterface
         }
         for (int i = 0; i < shankTrajectoryChart_GO.Length; i++)
         {
-            Transform transform = shankTrajectoryChart_GO[i].transform;
-            transform.Find("SideText/LateralText").GetComponent<Text>().text = LanguageManager.Instance.GetText("Lateral");
-            transform.Find("SideText/MedialText").GetComponent<Text>().text = LanguageManager.Instance.GetText("Medial");
+            Transform chartTransform = shankTrajectoryChart_GO[i].transform;
+            chartTransform.Find("SideText/LateralText").GetComponent<Text>().text = LanguageManager.Instance.GetText("Lateral");
+            chartTransform.Find("SideText/MedialText").GetComponent<Text>().text = LanguageManager.Instance.GetText("Medial");
 
         }
         // The first two side panels are legs with lateral and medial rows. Index 2 is the pelvis,

@@ -25,8 +25,7 @@ public class DragImage : MonoBehaviour, IPointerDownHandler, IDragHandler, IPoin
 
     public void OnDrag(PointerEventData eventData)
     {
-        Vector2 pos = eventData.position - offset;
-        rectTransform.anchoredPosition = pos;
+        rectTransform.anchoredPosition = eventData.position - offset;
     }
 
     public void OnPointerUp(PointerEventData eventData)

@@ -12,7 +12,7 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
     public GameObject log_GO;
     public GameObject subjectLoginPanel_GO;
     public GameObject trialDataPanel_GO;
-    TrialDataPanelManager trialDataPanelManage;
+    TrialDataPanelManager trialDataPanelManager;
 
     [Header("----------SubjectList----------")]
     public GameObject subjectList_GO;
@@ -44,7 +44,7 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
 
     private void Awake()
     {
-        trialDataPanelManage = trialDataPanel_GO.GetComponent<TrialDataPanelManager>();
+        trialDataPanelManager = trialDataPanel_GO.GetComponent<TrialDataPanelManager>();
         InitUI();
         UpdateLanguage();
     }
@@ -129,7 +129,7 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
 
         ClearSubjectList();
         ClearSessionList();
-        trialDataPanelManage.InitPanel();
+        trialDataPanelManager.InitPanel();
     }
 
     /// <summary>
@@ -338,16 +338,16 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
         });
         downloadPdfBtn.gameObject.SetActive(AppConfig.Instance.DownloadPdfPermission);
 
-        Button existingFileBtn = item.GetComponent<Button>();
-        existingFileBtn.onClick.AddListener(async () =>
+        Button sessionItemBtn = item.GetComponent<Button>();
+        sessionItemBtn.onClick.AddListener(async () =>
         {
-            existingFileBtn.interactable = false;
+            sessionItemBtn.interactable = false;
 
             SingleSessionResultMessage singleSessionResultMessage = await HttpTool.SingleSessionResult(historyResult.ActivityId);
             if (singleSessionResultMessage.Success == 1)
             {
                 trialDataPanel_GO.SetActive(true);
-                trialDataPanelManage.ClearPanel();
+                trialDataPanelManager.ClearPanel();
                 // Only trials with a cycling result and error code "0" are shown; the others are
                 // left out without notice.
                 for (int i = 0; i < singleSessionResultMessage.SingleTrialTestResults.Count; i++)
@@ -355,12 +355,12 @@ public class HistoryManager : MonoBehaviour, LanguageInterface
                     if (singleSessionResultMessage.SingleTrialTestResults[i].CyclingResult != null &&
                         singleSessionResultMessage.SingleTrialTestResults[i].CyclingResult.ErrorCode == "0")
                     {
-                        trialDataPanelManage.AddTrial(singleSessionResultMessage.SingleTrialTestResults[i]);
+                        trialDataPanelManager.AddTrial(singleSessionResultMessage.SingleTrialTestResults[i]);
                     }
                 }
             }
 
-            existingFileBtn.interactable = true;
+            sessionItemBtn.interactable = true;
         });
     }
 

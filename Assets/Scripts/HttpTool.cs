@@ -436,7 +436,7 @@ public static class HttpTool
         DateTime activityStartTime,
         string bsn,
         string mid,
-        List<string> fileName
+        List<string> filePaths
     )
     {
         var macAddress = GetMacAddress();
@@ -492,13 +492,13 @@ public static class HttpTool
         httpContent.Add(usercontent, "usercontent");
         // Parts are named file1, file2 and so on, in list order. An empty list uploads only the
         // metadata part.
-        for (var i = 0; i < fileName.Count; i++)
+        for (var i = 0; i < filePaths.Count; i++)
         {
             // Each file is read whole into memory before sending, and a missing path throws here,
             // outside the try. The caller then gets an exception instead of a failure message.
-            var file1 = new ByteArrayContent(File.ReadAllBytes(fileName[i]));
-            file1.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
-            httpContent.Add(file1, "file" + (i + 1), Path.GetFileName(fileName[i]));
+            var fileContent = new ByteArrayContent(File.ReadAllBytes(filePaths[i]));
+            fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
+            httpContent.Add(fileContent, "file" + (i + 1), Path.GetFileName(filePaths[i]));
         }
 
         try
@@ -1017,7 +1017,7 @@ public static class HttpTool
     private static string GetMacAddress()
     {
         var nics = NetworkInterface.GetAllNetworkInterfaces();
-        var nicstring = string.Empty;
+        var macAddress = string.Empty;
         foreach (var nic in nics)
         {
             if (nic.GetPhysicalAddress().ToString() != string.Empty &&
@@ -1025,12 +1025,12 @@ public static class HttpTool
                 nic.GetIPProperties().GatewayAddresses.FirstOrDefault() != null)
             {
                 // PhysicalAddress.ToString gives uppercase hex with no separators.
-                nicstring = nic.GetPhysicalAddress().ToString();
+                macAddress = nic.GetPhysicalAddress().ToString();
                 break;
             }
         }
 
-        return nicstring;
+        return macAddress;
     }
 
     /// <summary>

@@ -30,8 +30,7 @@ public class UISensorController : MonoBehaviour, IPointerDownHandler, IDragHandl
 
     public void OnDrag(PointerEventData eventData)
     {
-        var pos = eventData.pointerCurrentRaycast.worldPosition - offset;
-        this.transform.position = pos;
+        this.transform.position = eventData.pointerCurrentRaycast.worldPosition - offset;
     }
 
     public void OnPointerUp(PointerEventData eventData)
