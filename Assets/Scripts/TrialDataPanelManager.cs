@@ -791,8 +791,7 @@ public class TrialDataPanelManager : MonoBehaviour, LanguageInterface
                         chart.AddData(baselineSerieName, x2, SHANK_CHART_POSITION_MIN_Y);
                     } else
                     {
-                        // Same interpolation as the right-leg baseline, using the left shank
-                        // values.
+                        // Same interpolation as the right-leg baseline, using the left shank values.
                         double x = (double)customBaseLine.LeftShank.TdcRoll + (SHANK_CHART_ANGLE_MAX_Y - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
                         double x2 = (double)customBaseLine.LeftShank.TdcRoll + (SHANK_CHART_ANGLE_MIN_Y - (double)customBaseLine.LeftShank.TdcPitch) * ((double)customBaseLine.LeftShank.BdcRoll - (double)customBaseLine.LeftShank.TdcRoll) / ((double)customBaseLine.LeftShank.BdcPitch - (double)customBaseLine.LeftShank.TdcPitch);
                         chart.AddData(baselineSerieName, x, SHANK_CHART_ANGLE_MAX_Y);
